@@ -8,7 +8,7 @@ using Offworld.GameCore.Text;
 
 namespace Offworld.GameCore
 {
-	public class PlayerServer : PlayerClient
+	public partial class PlayerServer : PlayerClient
 	{
 		public static readonly bool AI_LOGGING = false;
 		public static readonly bool VALIDATE_OPTIMIZATIONS = false;
