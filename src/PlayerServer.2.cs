@@ -187,7 +187,7 @@ namespace Offworld.GameCore
 					iValue += HQInfo.maiOrderModifier [(int)iLoop] / 2;
 				}
 
-				for (TechnologyLevelType iLoop = TechnologyLevelType.NONE; iLoop < infos ().technologyLevelsNum(); iLoop++) {
+				for (TechnologyLevelType iLoop = 0; iLoop < infos ().technologyLevelsNum(); iLoop++) {
 					iValue += infos ().technologyLevel (iLoop).maiHQClaims [HQInfo.miType] * MIN_PRICE_MULTIPLIER_PATENT;
 				}
 
@@ -251,13 +251,13 @@ namespace Offworld.GameCore
 						// While other players have yet to start and this player has no HQ,
 						// founding is spread out. It happens on a random roll, or on a turn slot
 						// picked from the player index modulo 8.
-						if (gameServer ().countPlayersStarted () < gameServer ().getNumPlayers () - 1 && getNumHQs () == 0) {
+						if (gameServer ().countPlayersStarted () < (int)gameServer ().getNumPlayers () - 1 && getNumHQs () == 0) {
 							if (gameServer ().isGameOption (GameOptionType.REVEAL_MAP)) {
 								if (gameServer ().random ().Next (10) != 0) {
 									return null;
 								}
 							} else if (gameServer ().getTurnCount () > 0) {
-								if (gameServer ().getTurnCount () % 8 != (int)getPlayer () * (gameServer ().getNumPlayers () > 4 ? 1 : 2)) {
+								if (gameServer ().getTurnCount () % 8 != (int)getPlayer () * ((int)gameServer ().getNumPlayers () > 4 ? 1 : 2)) {
 									return null;
 								}
 							} else {
@@ -530,10 +530,10 @@ namespace Offworld.GameCore
 						// The threshold is the best value seen, reduced as more HQ levels exist.
 						// For example, with 4 players and 8 levels it becomes 32/40, which is 80%
 						// of that value.
-						iMaxValue *= gameServer ().getNumPlayers ();
+						iMaxValue *= (int)gameServer ().getNumPlayers ();
 						iMaxValue *= 8;
-						iMaxValue /= (gameServer ().getNumPlayers () * 8 + gameServer ().getHQLevels ());
-						if (gameServer ().getHQLevels () >= gameServer ().getNumPlayers () - 1) {
+						iMaxValue /= ((int)gameServer ().getNumPlayers () * 8 + gameServer ().getHQLevels ());
+						if (gameServer ().getHQLevels () >= (int)gameServer ().getNumPlayers () - 1) {
 							iMaxValue *= 19;
 							iMaxValue /= 20;
 						}

@@ -581,7 +581,7 @@ namespace Offworld.GameCore
 		// called when the AI is about to construct something immediately, to see if he wants to sell shares to get the resources.
 		// servers as the desire to build/launch calculation
 		//
-		public virtual bool AI_fundResources(int iCost, int iMinPriceMultiplier, bool bSaveUpgrade, bool bTest, List<int> aiResources, List<int> aiExtraResources, bool bSellShares, PlayerType eSkipPlayer)
+		public virtual bool AI_fundResources(int iCost, int iMinPriceMultiplier, bool bSaveUpgrade, bool bTest, List<int> aiResources = null, List<int> aiExtraResources = null, bool bSellShares = false, PlayerType eSkipPlayer = PlayerType.NONE)
 		{
 			// Succeeds only when the full cost can be covered.
 			return AI_fundResourcesPercent(iCost, iMinPriceMultiplier, bSaveUpgrade, bTest, aiResources, aiExtraResources, bSellShares, eSkipPlayer) >= 100;

@@ -109,7 +109,7 @@ namespace Offworld.GameCore
 								{
 									// Target list holds zero for every other resource, so the
 									// funding call only raises money for this one purchase.
-									List<int> aiResources = Enumerable.Repeat( 0, infos().resourcesNum() ).ToList();
+									List<int> aiResources = Enumerable.Repeat( 0, (int)infos().resourcesNum() ).ToList();
 									aiResources[( int )eResource] = getWholeResourceStockpile( eResource, false ) + iTradePercent;
 
 									// Funding happens before the trade so a shortage buy can go
@@ -166,7 +166,7 @@ namespace Offworld.GameCore
 								// once.
 								iQuantity = Math.Min( 10, iQuantity );
 
-								List<int> aiResources = Enumerable.Repeat( 0, infos().resourcesNum() ).ToList();
+								List<int> aiResources = Enumerable.Repeat( 0, (int)infos().resourcesNum() ).ToList();
 								aiResources[( int )eResource] = getWholeResourceStockpile( eResource, false ) + iQuantity;
 
 								AI_fundResources( 0, 50, true, false, aiResources );

@@ -1,0 +1,8 @@
+namespace Offworld.GameCore
+{
+	public class MissionInfo
+	{
+		public MissionType meMission = MissionType.NONE;
+		public int miData = -1;
+	}
+}
