@@ -38,66 +38,270 @@ namespace Offworld.GameCore
 			maiWholesaleSlotEnd = new int[pInfos.Globals.NUM_WHOLESALE_SLOTS];
 		}
 
-		public virtual GameSettings gameSettings() { return mSettings; }
-		public virtual Infos infos() { return mInfos; }
-		public virtual MarketServer marketServer() { return mMarket; }
+		public virtual GameSettings gameSettings()
+		{
+			return mSettings;
+		}
 
-		public virtual MapClient mapClient() { return mMap; }
-		public virtual MapServer mapServer() { return (MapServer)mMap; }
-		public virtual TileServer tileServer(int iID) { return mapServer().tileServer(iID); }
-		public virtual List<TileClient> tileClientAll() { return mMap.tileClientAll(); }
-		public virtual List<TileServer> tileServerAll() { return tileClientAll().Cast<TileServer>().ToList(); }
-		public virtual TileServer tileServerAdjacent(TileClient pTile, DirectionType eDirection) { return (TileServer)mMap.tileClientAdjacent(pTile, eDirection); }
-		public virtual IEnumerable<TileServer> tileServerAdjacentAll(TileClient pTile) { return mMap.tileClientAdjacentAll(pTile).Cast<TileServer>(); }
-		public virtual TileClient tileClientRange(TileClient pTile, int iDX, int iDY, int iRange) { return mMap.tileClientRange(pTile, iDX, iDY, iRange); }
-		public virtual TileServer tileServerRange(TileClient pTile, int iDX, int iDY, int iRange) { return (TileServer)tileClientRange(pTile, iDX, iDY, iRange); }
-		public virtual IEnumerable<TileServer> tileServerRangeIterator(TileClient pTile, int iRange) { return mMap.tileClientRangeIterator(pTile, iRange).Cast<TileServer>(); }
+		public virtual Infos infos()
+		{
+			return mInfos;
+		}
 
-		public virtual PlayerType getNumPlayers() { return (PlayerType)mSettings.maPlayers.Count; }
-		public virtual PlayerServer playerServer(PlayerType ePlayer) { return maPlayers[(int)ePlayer]; }
-		public virtual PlayerClient playerClient(PlayerType ePlayer) { return maPlayers[(int)ePlayer]; }
-		public virtual List<PlayerServer> getPlayerServerAll() { return maPlayers; }
-		public virtual List<PlayerServer> getPlayerServerAliveAll() { return maPlayers.FindAll(p => !p.isSubsidiary()); }
+		public virtual MarketServer marketServer()
+		{
+			return mMarket;
+		}
 
-		public virtual Dictionary<int, UnitClient> getUnitDictionary() { return mdUnits; }
-		public virtual Dictionary<int, HQClient> getHQDictionary() { return mdHQs; }
-		public virtual Dictionary<int, BuildingServer> getBuildingDictionary() { return mdBuildings; }
-		public virtual Dictionary<int, ConstructionServer> getConstructionDictionary() { return mdConstructions; }
-		public virtual UnitServer unitServer(int iID) { return mdUnits.GetValueOrDefault(iID) as UnitServer; }
-		public virtual HQServer hqServer(int iID) { return mdHQs.GetValueOrDefault(iID) as HQServer; }
-		public virtual BuildingServer buildingServer(int iID) { return mdBuildings.GetValueOrDefault(iID); }
-		public virtual ConstructionServer constructionServer(int iID) { return mdConstructions.GetValueOrDefault(iID); }
+		public virtual MapClient mapClient()
+		{
+			return mMap;
+		}
 
-		public virtual int getTurnCount() { return miTurnCount; }
-		public virtual int getGameUpdateCount() { return miGameUpdateCount; }
-		public virtual int getDays() { return miTurnCount / mSettings.miTurnsPerDay + 1; }
-		public virtual int getHours() { return miTurnCount % mSettings.miTurnsPerDay * infos().location(getLocation()).miHoursPerDay / mSettings.miTurnsPerDay; }
-		public virtual int getLastDay() { return mSettings.miLastDay; }
-		public virtual bool isLastDay() { return getLastDay() > 0 && getDays() >= getLastDay(); }
-		public virtual bool isLastHalfDay() { return isLastDay() && getHours() * 2 >= infos().location(getLocation()).miHoursPerDay; }
+		public virtual MapServer mapServer()
+		{
+			return (MapServer)mMap;
+		}
 
-		public virtual LocationType getLocation() { return mSettings.meLocation; }
-		public virtual RulesSetType getRulesSet() { return mSettings.meRulesSet; }
-		public virtual SevenSolsType getSevenSols() { return mSettings.meSevenSols; }
-		public virtual bool isSevenSols() { return getSevenSols() != SevenSolsType.NONE; }
-		public virtual bool isCampaign() { return mSettings.mbCampaign; }
-		public virtual bool isCampaignSevenSols() { return isCampaign() && isSevenSols(); }
-		public virtual bool isGameOption(GameOptionType eOption) { return mSettings.maeGameOptions.Contains(eOption); }
-		public virtual bool isTeamGame() { return mSettings.maPlayers.Select(p => p.miTeam).Distinct().Count() < mSettings.maPlayers.Count; }
-		public virtual HandicapType getHumanHandicap() { return (mSettings.maPlayers.Find(p => p.mbHuman) ?? mSettings.maPlayers[0]).meHandicap; }
-		public virtual List<EventGameTime> getEventGameTimes() { return maEventGameTimes; }
-		public virtual int getScanDelay() { return infos().Globals.SCAN_DELAY; }
+		public virtual TileServer tileServer(int iID)
+		{
+			return mapServer().tileServer(iID);
+		}
 
-		public virtual bool isAuction() { return meAuction != AuctionType.NONE; }
-		public virtual AuctionType getAuction() { return meAuction; }
-		public virtual int getAuctionData1() { return miAuctionData1; }
-		public virtual int getAuctionData2() { return miAuctionData2; }
-		public virtual int getAuctionBid() { return miAuctionBid; }
-		public virtual int getAuctionTime() { return miAuctionTime; }
-		public virtual PlayerType getAuctionLeader() { return meAuctionLeader; }
-		public virtual int getNextAuctionBid() { return infos().Globals.AUCTION_BID_INCREMENT; }
+		public virtual List<TileClient> tileClientAll()
+		{
+			return mMap.tileClientAll();
+		}
 
-		public virtual int getWholesaleSlotDelay(int iSlot) { return Math.Max(0, maiWholesaleSlotEnd[iSlot] - miTurnCount); }
+		public virtual List<TileServer> tileServerAll()
+		{
+			return tileClientAll().Cast<TileServer>().ToList();
+		}
+
+		public virtual TileServer tileServerAdjacent(TileClient pTile, DirectionType eDirection)
+		{
+			return (TileServer)mMap.tileClientAdjacent(pTile, eDirection);
+		}
+
+		public virtual IEnumerable<TileServer> tileServerAdjacentAll(TileClient pTile)
+		{
+			return mMap.tileClientAdjacentAll(pTile).Cast<TileServer>();
+		}
+
+		public virtual TileClient tileClientRange(TileClient pTile, int iDX, int iDY, int iRange)
+		{
+			return mMap.tileClientRange(pTile, iDX, iDY, iRange);
+		}
+
+		public virtual TileServer tileServerRange(TileClient pTile, int iDX, int iDY, int iRange)
+		{
+			return (TileServer)tileClientRange(pTile, iDX, iDY, iRange);
+		}
+
+		public virtual IEnumerable<TileServer> tileServerRangeIterator(TileClient pTile, int iRange)
+		{
+			return mMap.tileClientRangeIterator(pTile, iRange).Cast<TileServer>();
+		}
+
+		public virtual PlayerType getNumPlayers()
+		{
+			return (PlayerType)mSettings.maPlayers.Count;
+		}
+
+		public virtual PlayerServer playerServer(PlayerType ePlayer)
+		{
+			return maPlayers[(int)ePlayer];
+		}
+
+		public virtual PlayerClient playerClient(PlayerType ePlayer)
+		{
+			return maPlayers[(int)ePlayer];
+		}
+
+		public virtual List<PlayerServer> getPlayerServerAll()
+		{
+			return maPlayers;
+		}
+
+		public virtual List<PlayerServer> getPlayerServerAliveAll()
+		{
+			return maPlayers.FindAll(p => !p.isSubsidiary());
+		}
+
+		public virtual Dictionary<int, UnitClient> getUnitDictionary()
+		{
+			return mdUnits;
+		}
+
+		public virtual Dictionary<int, HQClient> getHQDictionary()
+		{
+			return mdHQs;
+		}
+
+		public virtual Dictionary<int, BuildingServer> getBuildingDictionary()
+		{
+			return mdBuildings;
+		}
+
+		public virtual Dictionary<int, ConstructionServer> getConstructionDictionary()
+		{
+			return mdConstructions;
+		}
+
+		public virtual UnitServer unitServer(int iID)
+		{
+			return mdUnits.GetValueOrDefault(iID) as UnitServer;
+		}
+
+		public virtual HQServer hqServer(int iID)
+		{
+			return mdHQs.GetValueOrDefault(iID) as HQServer;
+		}
+
+		public virtual BuildingServer buildingServer(int iID)
+		{
+			return mdBuildings.GetValueOrDefault(iID);
+		}
+
+		public virtual ConstructionServer constructionServer(int iID)
+		{
+			return mdConstructions.GetValueOrDefault(iID);
+		}
+
+		public virtual int getTurnCount()
+		{
+			return miTurnCount;
+		}
+
+		public virtual int getGameUpdateCount()
+		{
+			return miGameUpdateCount;
+		}
+
+		public virtual int getDays()
+		{
+			return miTurnCount / mSettings.miTurnsPerDay + 1;
+		}
+
+		public virtual int getHours()
+		{
+			return miTurnCount % mSettings.miTurnsPerDay * infos().location(getLocation()).miHoursPerDay / mSettings.miTurnsPerDay;
+		}
+
+		public virtual int getLastDay()
+		{
+			return mSettings.miLastDay;
+		}
+
+		public virtual bool isLastDay()
+		{
+			return getLastDay() > 0 && getDays() >= getLastDay();
+		}
+
+		public virtual bool isLastHalfDay()
+		{
+			return isLastDay() && getHours() * 2 >= infos().location(getLocation()).miHoursPerDay;
+		}
+
+		public virtual LocationType getLocation()
+		{
+			return mSettings.meLocation;
+		}
+
+		public virtual RulesSetType getRulesSet()
+		{
+			return mSettings.meRulesSet;
+		}
+
+		public virtual SevenSolsType getSevenSols()
+		{
+			return mSettings.meSevenSols;
+		}
+
+		public virtual bool isSevenSols()
+		{
+			return getSevenSols() != SevenSolsType.NONE;
+		}
+
+		public virtual bool isCampaign()
+		{
+			return mSettings.mbCampaign;
+		}
+
+		public virtual bool isCampaignSevenSols()
+		{
+			return isCampaign() && isSevenSols();
+		}
+
+		public virtual bool isGameOption(GameOptionType eOption)
+		{
+			return mSettings.maeGameOptions.Contains(eOption);
+		}
+
+		public virtual bool isTeamGame()
+		{
+			return mSettings.maPlayers.Select(p => p.miTeam).Distinct().Count() < mSettings.maPlayers.Count;
+		}
+
+		public virtual HandicapType getHumanHandicap()
+		{
+			return (mSettings.maPlayers.Find(p => p.mbHuman) ?? mSettings.maPlayers[0]).meHandicap;
+		}
+
+		public virtual List<EventGameTime> getEventGameTimes()
+		{
+			return maEventGameTimes;
+		}
+
+		public virtual int getScanDelay()
+		{
+			return infos().Globals.SCAN_DELAY;
+		}
+
+		public virtual bool isAuction()
+		{
+			return meAuction != AuctionType.NONE;
+		}
+
+		public virtual AuctionType getAuction()
+		{
+			return meAuction;
+		}
+
+		public virtual int getAuctionData1()
+		{
+			return miAuctionData1;
+		}
+
+		public virtual int getAuctionData2()
+		{
+			return miAuctionData2;
+		}
+
+		public virtual int getAuctionBid()
+		{
+			return miAuctionBid;
+		}
+
+		public virtual int getAuctionTime()
+		{
+			return miAuctionTime;
+		}
+
+		public virtual PlayerType getAuctionLeader()
+		{
+			return meAuctionLeader;
+		}
+
+		public virtual int getNextAuctionBid()
+		{
+			return infos().Globals.AUCTION_BID_INCREMENT;
+		}
+
+		public virtual int getWholesaleSlotDelay(int iSlot)
+		{
+			return Math.Max(0, maiWholesaleSlotEnd[iSlot] - miTurnCount);
+		}
 
 		// Slot i asks WHOLESALE_QUANTITY of the i-th tradable resource (cycling).
 		public virtual List<int> buildWholesaleSlotResourceCost(int iSlot)
@@ -108,31 +312,107 @@ namespace Offworld.GameCore
 			return aiCost;
 		}
 
-		public virtual int getPopulation() { return miPopulation; }
-		public virtual int getLabor() { return miLabor; }
-		public virtual int getMaxPopulation() { return miMaxPopulation; }
-		public virtual int getSharePrice() { return infos().Globals.COLONY_SHARE_PRICE; }
-		public virtual int getInitialShares() { return infos().Globals.INITIAL_SHARES; }
-		public virtual int getMajorityShares() { return infos().Globals.MAJORITY_SHARES; }
-		public virtual int getFoundMoney() { return infos().Globals.FOUND_MONEY; }
+		public virtual int getPopulation()
+		{
+			return miPopulation;
+		}
+
+		public virtual int getLabor()
+		{
+			return miLabor;
+		}
+
+		public virtual int getMaxPopulation()
+		{
+			return miMaxPopulation;
+		}
+
+		public virtual int getSharePrice()
+		{
+			return infos().Globals.COLONY_SHARE_PRICE;
+		}
+
+		public virtual int getInitialShares()
+		{
+			return infos().Globals.INITIAL_SHARES;
+		}
+
+		public virtual int getMajorityShares()
+		{
+			return infos().Globals.MAJORITY_SHARES;
+		}
+
+		public virtual int getFoundMoney()
+		{
+			return infos().Globals.FOUND_MONEY;
+		}
 
 		// The first half of the founders get bonus claims at the first upgrade (level 1); later ones none.
-		public virtual HQLevelType getFoundOrderClaimBonus(int iOrder) { return (iOrder * 2 <= (int)getNumPlayers()) ? (HQLevelType)1 : HQLevelType.NONE; }
+		public virtual HQLevelType getFoundOrderClaimBonus(int iOrder)
+		{
+			return (iOrder * 2 <= (int)getNumPlayers()) ? (HQLevelType)1 : HQLevelType.NONE;
+		}
 
-		public virtual int countPlayersStarted() { return maPlayers.Count(p => p.getNumHQs() > 0); }
-		public virtual int countTeamsWinEligible() { return maPlayers.Where(p => p.isWinEligible()).Select(p => p.getTeam()).Distinct().Count(); }
-		public virtual int countPatentsAvailable() { return Enumerable.Range(0, (int)infos().patentsNum()).Count(i => !maPlayers.Any(p => p.isPatentAcquiredLab((PatentType)i))); }
-		public virtual int countRealBuildingOrderCount(OrderType eOrder) { return mdBuildings.Values.Count(p => infos().buildingClass(infos().building(p.getType()).meClass).meOrderType == eOrder); }
-		public virtual int getHQLevels() { return maPlayers.Sum(p => p.getHQLevelInt()); }
-		public virtual int getAreaTiles(int iArea) { return tileClientAll().Count(p => p.getArea() == iArea); }
-		public virtual int getResourceRateCount(ResourceType eResource) { return tileClientAll().Count(p => p.getPotentialResourceRate(eResource, 0) > 0); }
-		public virtual int getTerrainCount(TerrainType eTerrain) { return tileClientAll().Count(p => p.getTerrain() == eTerrain); }
-		public virtual int getIceCount(IceType eIce) { return tileClientAll().Count(p => mMap.maTerrainInfos[(int)p.getTerrain()].meIce == eIce); }
+		public virtual int countPlayersStarted()
+		{
+			return maPlayers.Count(p => p.getNumHQs() > 0);
+		}
+
+		public virtual int countTeamsWinEligible()
+		{
+			return maPlayers.Where(p => p.isWinEligible()).Select(p => p.getTeam()).Distinct().Count();
+		}
+
+		public virtual int countPatentsAvailable()
+		{
+			return Enumerable.Range(0, (int)infos().patentsNum()).Count(i => !maPlayers.Any(p => p.isPatentAcquiredLab((PatentType)i)));
+		}
+
+		public virtual int countRealBuildingOrderCount(OrderType eOrder)
+		{
+			return mdBuildings.Values.Count(p => infos().buildingClass(infos().building(p.getType()).meClass).meOrderType == eOrder);
+		}
+
+		public virtual int getHQLevels()
+		{
+			return maPlayers.Sum(p => p.getHQLevelInt());
+		}
+
+		public virtual int getAreaTiles(int iArea)
+		{
+			return tileClientAll().Count(p => p.getArea() == iArea);
+		}
+
+		public virtual int getResourceRateCount(ResourceType eResource)
+		{
+			return tileClientAll().Count(p => p.getPotentialResourceRate(eResource, 0) > 0);
+		}
+
+		public virtual int getTerrainCount(TerrainType eTerrain)
+		{
+			return tileClientAll().Count(p => p.getTerrain() == eTerrain);
+		}
+
+		public virtual int getIceCount(IceType eIce)
+		{
+			return tileClientAll().Count(p => mMap.maTerrainInfos[(int)p.getTerrain()].meIce == eIce);
+		}
 
 		// A building stands on land only.
-		public virtual bool canTerrainHaveBuilding(TerrainType eTerrain, BuildingType eBuilding) { return mMap.maTerrainInfos[(int)eTerrain].meIce == IceType.NONE; }
-		public virtual int getBuildingResourceOutput(BuildingType eBuilding, ResourceType eResource) { return infos().building(eBuilding).maiResourceOutput[(int)eResource]; }
-		public virtual bool isBuildingHasInput(BuildingType eBuilding) { return infos().building(eBuilding).maiResourceInput.Any(i => i > 0); }
+		public virtual bool canTerrainHaveBuilding(TerrainType eTerrain, BuildingType eBuilding)
+		{
+			return mMap.maTerrainInfos[(int)eTerrain].meIce == IceType.NONE;
+		}
+
+		public virtual int getBuildingResourceOutput(BuildingType eBuilding, ResourceType eResource)
+		{
+			return infos().building(eBuilding).maiResourceOutput[(int)eResource];
+		}
+
+		public virtual bool isBuildingHasInput(BuildingType eBuilding)
+		{
+			return infos().building(eBuilding).maiResourceInput.Any(i => i > 0);
+		}
 
 		// Valid: on this map or made by some building.
 		public virtual bool isResourceValid(ResourceType eResource)
@@ -160,7 +440,10 @@ namespace Offworld.GameCore
 			return Enumerable.Range(0, (int)infos().buildingsNum()).Any(i => Utils.isBuildingValid((BuildingType)i, playerClient(ePlayer).getHQ()) && getBuildingResourceOutput((BuildingType)i, eBase) > 0 && infos().building((BuildingType)i).maiResourceInput[(int)eResource] > 0);
 		}
 
-		public virtual bool AI_isTileFoundMinimum(TileClient pTile, HQType eHQ, PlayerType ePlayer) { return pTile.isHQMinimum(eHQ); }
+		public virtual bool AI_isTileFoundMinimum(TileClient pTile, HQType eHQ, PlayerType ePlayer)
+		{
+			return pTile.isHQMinimum(eHQ);
+		}
 
 		// Money per update from entertainment points: each point takes its share of (highest price x players) among all points in play.
 		public virtual int entertainmentProfit(BuildingType eBuilding, TileClient pTile, PlayerType ePlayer, bool bIgnoreTemp, bool bNew)

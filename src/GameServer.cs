@@ -36,12 +36,35 @@ namespace Offworld.GameCore
 			}
 		}
 
-		public virtual Random random() { return mRandom; }
-		public virtual Random randomMisc() { return mRandomMisc; }
-		public virtual StatsServer statsServer() { return mStats; }
-		public virtual GameEventsServer gameEventsServer() { return mEvents; }
-		public virtual int nextID() { return miNextID++; }
-		public virtual void supplyWholesaleSlot(int iSlot) { maiWholesaleSlotEnd[iSlot] = miTurnCount + infos().Globals.WHOLESALE_DELAY; }
+		public virtual Random random()
+		{
+			return mRandom;
+		}
+
+		public virtual Random randomMisc()
+		{
+			return mRandomMisc;
+		}
+
+		public virtual StatsServer statsServer()
+		{
+			return mStats;
+		}
+
+		public virtual GameEventsServer gameEventsServer()
+		{
+			return mEvents;
+		}
+
+		public virtual int nextID()
+		{
+			return miNextID++;
+		}
+
+		public virtual void supplyWholesaleSlot(int iSlot)
+		{
+			maiWholesaleSlotEnd[iSlot] = miTurnCount + infos().Globals.WHOLESALE_DELAY;
+		}
 
 		// A population module adds one to population and its cap, a labor module one to labor.
 		public virtual void addColonyModule(ModuleType eModule)

@@ -13,8 +13,15 @@ namespace Offworld.GameCore
 			maiWholePrice = pInfos.resources().Select(p => p.miMarketPrice).ToArray();
 		}
 
-		public virtual int getWholePrice(ResourceType eResource) { return maiWholePrice[(int)eResource]; }
-		public virtual int getHighestWholePrice() { return maiWholePrice.Max(); }
+		public virtual int getWholePrice(ResourceType eResource)
+		{
+			return maiWholePrice[(int)eResource];
+		}
+
+		public virtual int getHighestWholePrice()
+		{
+			return maiWholePrice.Max();
+		}
 
 		// Units are sold one by one while the price stays at iMinPrice or above.
 		public virtual int calculateSellRevenue(ResourceType eResource, int iQuantity, int iMinPrice)
