@@ -41,9 +41,9 @@ namespace Offworld.GameCore.Tests
 		}
 
 		[Theory]
-		[InlineData("SABOTAGE_ADRENALINE_BOOST")]
-		[InlineData("SABOTAGE_SLOWDOWN_STRIKE")]
-		[InlineData("SABOTAGE_CIRCUIT_OVERLOAD")]
+		[InlineData("SABOTAGE_BOOST")]
+		[InlineData("SABOTAGE_STRIKE")]
+		[InlineData("SABOTAGE_OVERLOAD")]
 		[InlineData("SABOTAGE_NETWORK_VIRUS")]
 		[InlineData("SABOTAGE_EMP")]
 		public void AreaEffectSetsItsTimerOnTheClaimedTilesInRange(string zSabotage)
@@ -64,7 +64,7 @@ namespace Offworld.GameCore.Tests
 		[Fact]
 		public void ChainEffectWalksFromTheTargetToItsNeighbours()
 		{
-			sabotage("SABOTAGE_POWER_SURGE");
+			sabotage("SABOTAGE_SURGE");
 
 			Assert.True(mTarget.getOverloadTime() > 0);
 			Assert.True(mGame.tileServerAdjacentAll(mTarget).Count(pTile => pTile.getOverloadTime() > 0) >= 1);
@@ -74,9 +74,9 @@ namespace Offworld.GameCore.Tests
 		public void DestroyUnitsKillsTheUnitsInRange()
 		{
 			mRival.createUnit(TestGame.INFOS.Globals.CLAIM_UNIT, BuildingType.NONE, mTarget);
-			UnitServer pImmune = mRival.createUnit(TestGame.type<UnitType>("UNIT_PIRATE"), BuildingType.NONE, mTarget);
+			UnitServer pImmune = mRival.createUnit(TestGame.type<UnitType>("UNIT_RAIDER"), BuildingType.NONE, mTarget);
 
-			sabotage("SABOTAGE_MAGNETIC_STORM");
+			sabotage("SABOTAGE_UNIT_STORM");
 
 			Assert.Equal(new[] { pImmune.getID() }, mRival.getUnitList());
 		}
@@ -88,7 +88,7 @@ namespace Offworld.GameCore.Tests
 			mTarget.changeResourceLevel(eResource, 3);
 			ResourceLevelType eLevel = mTarget.getResourceLevel(eResource, false);
 
-			sabotage("SABOTAGE_UNDERGROUND_NUKE");
+			sabotage("SABOTAGE_NUKE");
 
 			Assert.Equal(eLevel - 1, mTarget.getResourceLevel(eResource, false));
 		}
@@ -106,8 +106,8 @@ namespace Offworld.GameCore.Tests
 		[Fact]
 		public void UnitSabotagesSendAHarvesterOrAPlunderer()
 		{
-			sabotage("SABOTAGE_SCAVENGERS");
-			sabotage("SABOTAGE_PIRATES");
+			sabotage("SABOTAGE_HARVESTERS");
+			sabotage("SABOTAGE_RAIDERS");
 
 			UnitServer[] aUnits = mHuman.getUnitList().Select(i => mGame.unitServer(i)).ToArray();
 			Assert.Equal(2, aUnits.Length);
@@ -137,7 +137,7 @@ namespace Offworld.GameCore.Tests
 
 			sabotage("SABOTAGE_CLAIM_RETURN", pOwn);
 			sabotage("SABOTAGE_AUCTION");
-			sabotage("SABOTAGE_CORE_SAMPLE");
+			sabotage("SABOTAGE_NEW_RESOURCE");
 
 			Assert.False(pOwn.isClaimed());
 			Assert.Equal(iClaims + 1, mHuman.getClaims());
@@ -154,14 +154,14 @@ namespace Offworld.GameCore.Tests
 			Assert.True(mTarget.isHologram());
 			Assert.False(mTarget.showCorrectBuilding(mGame.playerServer((PlayerType)2).getTeam(), false));
 
-			sabotage("SABOTAGE_SPY");
+			sabotage("SABOTAGE_REVEAL");
 			Assert.True(mTarget.showCorrectBuilding(mHuman.getTeam(), false));
 		}
 
 		[Fact]
 		public void ADefendedTileTurnsTheSabotageBackOnTheAttacker()
 		{
-			SabotageType eDefend = TestGame.type<SabotageType>("SABOTAGE_GOON_SQUAD");
+			SabotageType eDefend = TestGame.type<SabotageType>("SABOTAGE_GUARDS");
 			mRival.changeSabotageCount(eDefend, 1);
 			mRival.sabotage(mTarget, eDefend);
 			Assert.Equal(eDefend, mTarget.getDefendSabotage());
