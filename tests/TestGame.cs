@@ -1,6 +1,10 @@
 using System;
 using System.Linq;
 using Offworld.GameCore;
+using Xunit;
+
+// The first commit's AI shares one static list between players, so games do not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Offworld.GameCore.Tests
 {
