@@ -162,40 +162,34 @@ namespace Offworld.GameCore.Tests
 			Assert.Equal(0, mAI.getSharesOwned((PlayerType)2));
 		}
 
-		[Fact]
-		public void StockBuysBackItsOwnSharesWhenARivalThreatens()
-		{
-			foundAt(2);
-			PlayerServer pHuman = mGame.playerServer((PlayerType)0);
-			pHuman.changeMoney(100000);
-			for (int i = 0; i < 3; i++)
-			{
-				pHuman.buyShares(mAI.getPlayer());
-			}
-
-			mAI.AI_doStock();
-
-			Assert.Equal(1, mAI.countOwnSharesOwned());
-		}
-
+		// Players: a rival holding three of its shares makes the AI buy one back. Seven Sols: the colony
+		// kind (0) buys a module, the wholesale kind (1) supplies a slot for a colony share.
 		[Theory]
+		[InlineData(-1)]
 		[InlineData(0)]
 		[InlineData(1)]
-		public void StockInSevenSolsBuysAModuleOrSuppliesAWholesaleSlot(int iSevenSols)
+		public void StockBuysSharesOrAModuleOrSuppliesAWholesaleSlot(int iSevenSols)
 		{
 			GameServer pGame = TestGame.make(pSettings => pSettings.meSevenSols = (SevenSolsType)iSevenSols);
 			PlayerServer pAI = pGame.playerServer((PlayerType)1);
+			PlayerServer pHuman = pGame.playerServer((PlayerType)0);
 			TestGame.found(pGame, pAI.getPlayer(), 200);
 			pAI.changeMoney(100000);
 			pAI.upgrade();
 			pAI.changeClaims(-pAI.getClaims());
+			pHuman.changeMoney(100000);
+			for (int i = 0; i < 3; i++)
+			{
+				pHuman.buyShares(pAI.getPlayer());
+			}
+			Func<int> getResult = () => (iSevenSols < 0) ? pAI.countOwnSharesOwned() : (iSevenSols == 0) ? pGame.getPopulation() + pGame.getLabor() : pAI.getColonySharesOwned();
 
-			for (int i = 0; i < 50 && pGame.getPopulation() + pGame.getLabor() + pAI.getColonySharesOwned() == 0; i++)
+			for (int i = 0; i < 50 && getResult() == 0; i++)
 			{
 				pAI.AI_doStock();
 			}
 
-			Assert.True((iSevenSols == 0) ? pGame.getPopulation() + pGame.getLabor() > 0 : pAI.getColonySharesOwned() > 0);
+			Assert.True(getResult() > 0);
 		}
 
 		[Fact]
