@@ -32,11 +32,6 @@ namespace Offworld.GameCore
 			return (int)mInfo.terrainsNum();
 		}
 
-		public virtual bool isDirtyTiles()
-		{
-			return mbDirtyTiles;
-		}
-
 		public virtual TileClient tileClient(int iIndex)
 		{
 			return maTiles[iIndex];

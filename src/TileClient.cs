@@ -95,16 +95,6 @@ namespace Offworld.GameCore
 			return miHQID;
 		}
 
-		public virtual int getBuildingID()
-		{
-			return miBuildingID;
-		}
-
-		public virtual int getConstructionID()
-		{
-			return miConstructionID;
-		}
-
 		public virtual bool isBuilding()
 		{
 			return miBuildingID != -1;

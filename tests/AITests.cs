@@ -51,7 +51,7 @@ namespace Offworld.GameCore.Tests
 			mAI.construct(pTile, eBuilding);
 			while (!pTile.isBuilding())
 			{
-				mGame.constructionServer(pTile.getConstructionID()).doUpdate();
+				pTile.constructionServer().doUpdate();
 			}
 		}
 
@@ -67,7 +67,7 @@ namespace Offworld.GameCore.Tests
 			pOwner.construct(pTile, eMine);
 			while (!pTile.isBuilding())
 			{
-				mGame.constructionServer(pTile.getConstructionID()).doUpdate();
+				pTile.constructionServer().doUpdate();
 			}
 			return pTile;
 		}

@@ -40,9 +40,9 @@ namespace Offworld.GameCore.Tests
 			Assert.All(Enumerable.Range(0, pMap.numTiles()), i => Assert.Equal(i, pMap.tileServer(i).getID()));
 			Assert.Equal((int)TestGame.INFOS.terrainsNum(), pMap.maTerrainInfos.Count);
 			Assert.All(pMap.maTerrainInfos, pInfo => Assert.Equal(TestGame.INFOS.Globals.DEFAULT_TERRAIN, pInfo.meTerrain));
-			Assert.True(pMap.isDirtyTiles());
+			Assert.True(pMap.mbDirtyTiles);
 			pMap.clearDirtyTiles();
-			Assert.False(pMap.isDirtyTiles());
+			Assert.False(pMap.mbDirtyTiles);
 		}
 
 		[Fact]
