@@ -42,7 +42,7 @@ namespace Offworld.Example
 			for (int i = 0; i < 300; i++)
 			{
 				pGame.doUpdate();
-				if (i == 150)
+				if (i == 60)
 				{
 					BlackMarketType eOffer = pInfos.getType<BlackMarketType>("BLACK_MARKET_DYNAMITE");
 					BuildingServer pTarget = pGame.getBuildingDictionary().Values.FirstOrDefault(pBuilding => pBuilding.getOwner() != pHuman.getPlayer());
@@ -64,7 +64,7 @@ namespace Offworld.Example
 			foreach (PlayerServer pPlayer in pGame.getPlayerServerAll())
 			{
 				HQServer pPlayerHQ = pPlayer.startingHQServer();
-				Console.WriteLine(pPlayer.getRealName() + (pPlayer.isHuman() ? " (human)" : " (AI)") + (pPlayerHQ == null ? ", no HQ" : ", HQ at " + pPlayerHQ.tileServer().getX() + ", " + pPlayerHQ.tileServer().getY()) + ": money " + pPlayer.getMoney(false) + ", HQ level " + pPlayer.getHQLevelInt() + ", buildings " + string.Join(" ", pPlayer.getBuildingList().Select(iID => pInfos.building(pGame.buildingServer(iID).getType()).zType)));
+				Console.WriteLine(pPlayer.getRealName() + (pPlayer.isHuman() ? " (human)" : " (AI)") + (pPlayerHQ == null ? ", no HQ" : ", HQ at " + pPlayerHQ.tileServer().getX() + ", " + pPlayerHQ.tileServer().getY()) + ": money " + pPlayer.getMoney(false) + ", stockpile " + string.Join(" ", pInfos.resources().Select(pInfo => pPlayer.getWholeResourceStockpile(pInfo.meType, false))) + ", HQ level " + pPlayer.getHQLevelInt() + ", buildings " + string.Join(" ", pPlayer.getBuildingList().Select(iID => pInfos.building(pGame.buildingServer(iID).getType()).zType)));
 			}
 		}
 	}

@@ -103,6 +103,27 @@ namespace Offworld.GameCore
 			return tileServer().isOwnerReal();
 		}
 
+		// A worked building makes for its owner what GameClient.calculateRevenue prices for it: outputs and mining in
+		// thousandths, entertainment in money, both scaled alike; its inputs are spent, what the stockpile lacks bought.
+		public virtual void doUpdate()
+		{
+			if (!isWorked())
+			{
+				return;
+			}
+			TileServer pTile = tileServer();
+			PlayerServer pOwner = mGame.playerServer(getOwner());
+			if (Globals.Infos.building(meType).miEntertainment > 0)
+			{
+				pOwner.changeMoney(mGame.scaleOutput(mGame.entertainmentProfit(meType, pTile, getOwner(), false, false), pTile, getConnections(), false));
+			}
+			for (ResourceType eResource = 0; eResource < Globals.Infos.resourcesNum(); eResource++)
+			{
+				pOwner.changeResourceStockpile(eResource, mGame.scaleOutput(mGame.getBuildingResourceMade(meType, eResource, pTile) * 1000, pTile, getConnections(), false));
+				pOwner.spend(eResource, mGame.getBuildingResourceUsed(meType, eResource, pTile));
+			}
+		}
+
 		public virtual void scrap()
 		{
 			mGame.getBuildingDictionary().Remove(miID);

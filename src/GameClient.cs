@@ -427,11 +427,9 @@ namespace Offworld.GameCore
 			return Enumerable.Range(0, (int)infos().resourcesNum()).Any(i => (pInfo.maiResourceMining[i] > 0 || pInfo.maiResourceInput[i] > 0) && !isResourceValid((ResourceType)i));
 		}
 
-		// An input the building's own tile gives (mbSelfInput) needs no supply.
 		public virtual bool buildingWantsAnyInput(BuildingType eBuilding, TileClient pTile, PlayerClient pPlayer)
 		{
-			InfoBuilding pInfo = infos().building(eBuilding);
-			return Enumerable.Range(0, (int)infos().resourcesNum()).Any(i => pInfo.maiResourceInput[i] > 0 && !(pInfo.mbSelfInput && pTile.getPotentialResourceRate((ResourceType)i, 0) > 0));
+			return Enumerable.Range(0, (int)infos().resourcesNum()).Any(i => getBuildingResourceUsed(eBuilding, (ResourceType)i, pTile) > 0);
 		}
 
 		// eResource feeds a building the player's HQ may build that makes eBase.
@@ -453,24 +451,23 @@ namespace Offworld.GameCore
 			return iPoints * marketServer().getHighestWholePrice() * (int)getNumPlayers() / Math.Max(1, iTotal);
 		}
 
-		// Value per update at market prices: outputs and mining at the tile's rates (+10% a connection) less inputs;
-		// in debt, iInputDebt/iOutputDebt percent of the interest rate is added to inputs and taken off outputs.
-		public virtual int calculateRevenue(BuildingType eBuilding, TileClient pTile, PlayerType ePlayer, int iConnections, bool bIgnoreTemp, bool bNew, int iInputDebt, int iOutputDebt, int iModifier, bool bNoExpenses = false)
+		// Its outputs and its mining at the tile's rates, per update.
+		public virtual int getBuildingResourceMade(BuildingType eBuilding, ResourceType eResource, TileClient pTile)
+		{
+			int iRate = (pTile == null) ? 0 : pTile.getPotentialResourceRate(eResource, 0);
+			return getBuildingResourceOutput(eBuilding, eResource) + iRate * infos().building(eBuilding).maiResourceMining[(int)eResource];
+		}
+
+		// Its inputs per update, but for an input its own tile gives (mbSelfInput).
+		public virtual int getBuildingResourceUsed(BuildingType eBuilding, ResourceType eResource, TileClient pTile)
 		{
 			InfoBuilding pInfo = infos().building(eBuilding);
-			PlayerClient pPlayer = playerClient(ePlayer);
-			int iOutput = (pInfo.miEntertainment > 0) ? entertainmentProfit(eBuilding, pTile, ePlayer, bIgnoreTemp, bNew) : 0;
-			int iInput = 0;
-			for (ResourceType eResource = 0; eResource < infos().resourcesNum(); eResource++)
-			{
-				int iPrice = marketServer().getWholePrice(eResource);
-				int iRate = (pTile == null) ? 0 : pTile.getPotentialResourceRate(eResource, 0);
-				iOutput += (getBuildingResourceOutput(eBuilding, eResource) + iRate * pInfo.maiResourceMining[(int)eResource]) * iPrice;
-				if (!bNoExpenses && !(pInfo.mbSelfInput && iRate > 0))
-				{
-					iInput += pInfo.maiResourceInput[(int)eResource] * iPrice;
-				}
-			}
+			return (pInfo.mbSelfInput && pTile != null && pTile.getPotentialResourceRate(eResource, 0) > 0) ? 0 : pInfo.maiResourceInput[(int)eResource];
+		}
+
+		// +10% a connection; unless bIgnoreTemp, nothing while frozen or infected, half while halved, double while doubled or overloaded.
+		public virtual int scaleOutput(int iOutput, TileClient pTile, int iConnections, bool bIgnoreTemp)
+		{
 			iOutput = iOutput * (100 + iConnections * 10) / 100;
 			if (!bIgnoreTemp && pTile != null)
 			{
@@ -487,6 +484,27 @@ namespace Offworld.GameCore
 					iOutput *= 2;
 				}
 			}
+			return iOutput;
+		}
+
+		// Value per update at market prices: outputs and mining at the tile's rates (+10% a connection) less inputs;
+		// in debt, iInputDebt/iOutputDebt percent of the interest rate is added to inputs and taken off outputs.
+		public virtual int calculateRevenue(BuildingType eBuilding, TileClient pTile, PlayerType ePlayer, int iConnections, bool bIgnoreTemp, bool bNew, int iInputDebt, int iOutputDebt, int iModifier, bool bNoExpenses = false)
+		{
+			InfoBuilding pInfo = infos().building(eBuilding);
+			PlayerClient pPlayer = playerClient(ePlayer);
+			int iOutput = (pInfo.miEntertainment > 0) ? entertainmentProfit(eBuilding, pTile, ePlayer, bIgnoreTemp, bNew) : 0;
+			int iInput = 0;
+			for (ResourceType eResource = 0; eResource < infos().resourcesNum(); eResource++)
+			{
+				int iPrice = marketServer().getWholePrice(eResource);
+				iOutput += getBuildingResourceMade(eBuilding, eResource, pTile) * iPrice;
+				if (!bNoExpenses)
+				{
+					iInput += getBuildingResourceUsed(eBuilding, eResource, pTile) * iPrice;
+				}
+			}
+			iOutput = scaleOutput(iOutput, pTile, iConnections, bIgnoreTemp);
 			int iInterest = (pPlayer.getDebt() < 0) ? pPlayer.getInterestRate() : 0;
 			iInput += iInput * iInterest * iInputDebt / 10000;
 			iOutput -= iOutput * iInterest * iOutputDebt / 10000;

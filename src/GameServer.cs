@@ -93,6 +93,8 @@ namespace Offworld.GameCore
 			miAuctionTime = infos().Globals.AUCTION_TIME_BID;
 		}
 
+		// One update: the clock, each player's turn and orders, units, constructions, buildings' production,
+		// the tiles' timers, then the auction.
 		public virtual void doUpdate()
 		{
 			miTurnCount++;
@@ -113,6 +115,14 @@ namespace Offworld.GameCore
 			foreach (int iID in mdConstructions.Keys.ToList())
 			{
 				constructionServer(iID)?.doUpdate();
+			}
+			foreach (BuildingServer pBuilding in mdBuildings.Values.ToList())
+			{
+				pBuilding.doUpdate();
+			}
+			foreach (TileServer pTile in tileServerAll())
+			{
+				pTile.doUpdate();
 			}
 			if (isAuction() && --miAuctionTime <= 0)
 			{

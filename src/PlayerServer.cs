@@ -1124,9 +1124,14 @@ namespace Offworld.GameCore
 			changeDebt(iPayment);
 		}
 
+		public virtual void changeResourceStockpile(ResourceType eResource, int iChange)
+		{
+			maiResourceStockpile[(int)eResource] += iChange;
+		}
+
 		public virtual void changeWholeResourceStockpile(ResourceType eResource, int iChange)
 		{
-			maiResourceStockpile[(int)eResource] += iChange * 1000;
+			changeResourceStockpile(eResource, iChange * 1000);
 		}
 
 		// What the stockpile lacks is bought on the market.

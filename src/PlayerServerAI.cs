@@ -1292,10 +1292,9 @@ namespace Offworld.GameCore
             foreach (TileServer pTile in AI_builtTiles())
             {
                 BuildingType eBuilding = pTile.getConstructionOrBuildingType();
-                InfoBuilding pInfo = infos().building(eBuilding);
                 for (ResourceType eResource = 0; eResource < infos().resourcesNum(); eResource++)
                 {
-                    maiResourceRate[(int)eResource] += (gameServer().getBuildingResourceOutput(eBuilding, eResource) + pTile.getPotentialResourceRate(eResource, 0) * pInfo.maiResourceMining[(int)eResource] - pInfo.maiResourceInput[(int)eResource]) * 1000;
+                    maiResourceRate[(int)eResource] += (gameServer().getBuildingResourceMade(eBuilding, eResource, pTile) - gameServer().getBuildingResourceUsed(eBuilding, eResource, pTile)) * 1000;
                 }
             }
         }

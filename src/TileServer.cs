@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 
 namespace Offworld.GameCore
@@ -144,6 +145,22 @@ namespace Offworld.GameCore
 		public virtual void setFirstClaimTurn(int iTurn)
 		{
 			miFirstClaimTurn = iTurn;
+		}
+
+		// The sabotage timers and the claim block lose one an update; a takeover run out gives the tile back to its real owner.
+		public virtual void doUpdate()
+		{
+			miDoubleTime = Math.Max(0, miDoubleTime - 1);
+			miHalfTime = Math.Max(0, miHalfTime - 1);
+			miOverloadTime = Math.Max(0, miOverloadTime - 1);
+			miVirusTime = Math.Max(0, miVirusTime - 1);
+			miFrozenTime = Math.Max(0, miFrozenTime - 1);
+			miDefendTime = Math.Max(0, miDefendTime - 1);
+			miClaimBlockTime = Math.Max(0, miClaimBlockTime - 1);
+			if (miTakeoverTime > 0 && --miTakeoverTime == 0)
+			{
+				setOwner(meRealOwner, false);
+			}
 		}
 
 		public virtual void incrementSabotagedCount(SabotageType eSabotage)

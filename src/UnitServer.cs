@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 
 namespace Offworld.GameCore
@@ -44,10 +45,11 @@ namespace Offworld.GameCore
 			meSabotage = eSabotage;
 		}
 
-		// A unit on a CONSTRUCT mission flies one step a turn toward its tile; there it starts the construction and is gone.
+		// A unit on a CONSTRUCT or MINE mission flies one step a turn toward its tile. There a CONSTRUCT unit starts the
+		// construction and is gone; a MINE unit adds the tile's rates to its owner's stockpile each turn until its harvest is used up.
 		public virtual void doUpdate()
 		{
-			if (mMission.meMission != MissionType.CONSTRUCT)
+			if (mMission.meMission != MissionType.CONSTRUCT && mMission.meMission != MissionType.MINE)
 			{
 				return;
 			}
@@ -56,9 +58,24 @@ namespace Offworld.GameCore
 			{
 				miTileID = gameServer().tileServerAdjacentAll(tileServer()).OrderBy(p => Utils.stepDistanceTile(p, pTarget)).First().getID();
 			}
-			if (tileServer() == pTarget)
+			if (tileServer() != pTarget)
+			{
+				return;
+			}
+			if (mMission.meMission == MissionType.CONSTRUCT)
 			{
 				ownerServer().finishClaim(pTarget, meConstruction, true);
+				ownerServer().killUnit(this, false, false);
+				return;
+			}
+			for (ResourceType eResource = 0; eResource < gameServer().infos().resourcesNum(); eResource++)
+			{
+				int iHarvest = Math.Min(pTarget.getPotentialResourceRate(eResource, 0), miHarvestQuantity);
+				ownerServer().changeWholeResourceStockpile(eResource, iHarvest);
+				miHarvestQuantity -= iHarvest;
+			}
+			if (miHarvestQuantity <= 0)
+			{
 				ownerServer().killUnit(this, false, false);
 			}
 		}
