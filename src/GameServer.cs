@@ -66,13 +66,13 @@ namespace Offworld.GameCore
 			maiWholesaleSlotEnd[iSlot] = miTurnCount + infos().Globals.WHOLESALE_DELAY;
 		}
 
-		// A population module adds one to population and its cap, a labor module one to labor.
+		// A population module adds one to the housing (max population), a labor module one to labor; the
+		// population is what both allow.
 		public virtual void addColonyModule(ModuleType eModule)
 		{
-			int iPopulation = infos().module(eModule).mbPopulation ? 1 : 0;
-			miPopulation += iPopulation;
-			miMaxPopulation += iPopulation;
+			miMaxPopulation += infos().module(eModule).mbPopulation ? 1 : 0;
 			miLabor += infos().module(eModule).mbLabor ? 1 : 0;
+			miPopulation = Math.Min(miMaxPopulation, miLabor);
 		}
 
 		// The call form passes a flag that nothing here needs.

@@ -583,9 +583,10 @@ namespace Offworld.GameCore
 			return getClaims() > 0 && pTile.usable() && !pTile.isClaimed() && !pTile.isClaimBlock(getPlayer());
 		}
 
+		// With bSabotage, a building does not stop it: the AI asks before it scraps the building.
 		public virtual bool canReturnClaim(TileClient pTile, bool bSabotage, object pReason = null)
 		{
-			return pTile.getOwner() == getPlayer() && pTile.isOwnerReal() && pTile.isEmpty();
+			return pTile.getOwner() == getPlayer() && pTile.isOwnerReal() && (pTile.isEmpty() || (bSabotage && pTile.getHQID() == -1 && !pTile.isConstruction()));
 		}
 
 		// A claim unit of the player's is on its way to build there.

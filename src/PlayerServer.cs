@@ -983,11 +983,11 @@ namespace Offworld.GameCore
 
 		/// <summary>
 		/// Refunds one claim and clears the double-building and takeover timers, which belong to
-		/// the old owner.
+		/// the old owner. A building standing there keeps the claim, so none is left without an owner.
 		/// </summary>
 		public virtual void returnClaim(TileServer pTile, bool bSabotage)
 		{
-			if (!canReturnClaim(pTile, bSabotage))
+			if (!canReturnClaim(pTile, bSabotage) || pTile.isBuilding())
 			{
 				return;
 			}
@@ -1358,9 +1358,10 @@ namespace Offworld.GameCore
 			}
 		}
 
+		// null while the player has no HQ.
 		public virtual HQServer startingHQServer()
 		{
-			return gameServer().hqServer(getHQList().First());
+			return (getNumHQs() == 0) ? null : gameServer().hqServer(getHQList().First());
 		}
 
 		public virtual HQServer findClosestHQServer(TileClient pTile)

@@ -131,6 +131,31 @@ namespace Offworld.GameCore.Tests
 			callUntil(() => mAI.getNumBuildings() == 1, "AI_scrapBuildings");
 		}
 
+		// The mill's inputs made dear, aluminium dear on a rich free tile beside the HQ.
+		[Fact]
+		public void ConstructReplaceScrapsALosingBuildingAndReturnsItsClaimWithACharge()
+		{
+			foundAt(3);
+			BuildingType eMill = TestGame.type<BuildingType>("BUILDING_STEEL_MILL");
+			build(eMill);
+			TileServer pMill = mGame.buildingServer(mAI.getBuildingList().Single()).tileServer();
+			foreach (InfoResource pInfo in TestGame.INFOS.resources().Where(pLoop => TestGame.INFOS.building(eMill).maiResourceInput[pLoop.miType] > 0))
+			{
+				mGame.marketServer().buy(pInfo.meType, 500);
+			}
+			ResourceType eAluminum = TestGame.type<ResourceType>("RESOURCE_ALUMINUM");
+			mGame.tileServerAll().First(pLoop => pLoop.isPotentialHQConnection(mAI.getPlayer()) && pLoop.isEmpty() && !pLoop.isClaimed()).changeResourceLevel(eAluminum, 3);
+			mGame.marketServer().buy(eAluminum, 200);
+			mAI.changeSabotageCount(TestGame.type<SabotageType>("SABOTAGE_CLAIM_RETURN"), 1);
+			int iClaims = mAI.getClaims();
+
+			call("AI_doConstructReplace");
+
+			Assert.False(pMill.isClaimed());
+			Assert.Equal(0, mAI.getNumBuildings());
+			Assert.Equal(iClaims + 1, mAI.getClaims());
+		}
+
 		[Fact]
 		public void MarketBuysCheapAndFundingSellsStockThenShares()
 		{
@@ -182,7 +207,7 @@ namespace Offworld.GameCore.Tests
 			{
 				pHuman.buyShares(pAI.getPlayer());
 			}
-			Func<int> getResult = () => (iSevenSols < 0) ? pAI.countOwnSharesOwned() : (iSevenSols == 0) ? pGame.getPopulation() + pGame.getLabor() : pAI.getColonySharesOwned();
+			Func<int> getResult = () => (iSevenSols < 0) ? pAI.countOwnSharesOwned() : (iSevenSols == 0) ? pGame.getMaxPopulation() + pGame.getLabor() : pAI.getColonySharesOwned();
 
 			for (int i = 0; i < 50 && getResult() == 0; i++)
 			{
@@ -190,6 +215,22 @@ namespace Offworld.GameCore.Tests
 			}
 
 			Assert.True(getResult() > 0);
+		}
+
+		// The colony's population is what both its housing and its labor allow.
+		[Fact]
+		public void AHabitatAloneHousesNoOneUntilALaborModuleComes()
+		{
+			GameServer pGame = TestGame.make(pSettings => pSettings.meSevenSols = (SevenSolsType)0);
+			PlayerServer pPlayer = pGame.playerServer((PlayerType)1);
+			pPlayer.changeMoney(100000);
+
+			pPlayer.buyColonyModule(TestGame.type<ModuleType>("MODULE_HABITAT"));
+			Assert.Equal(1, pGame.getMaxPopulation());
+			Assert.Equal(0, pGame.getPopulation());
+
+			pPlayer.buyColonyModule(TestGame.type<ModuleType>("MODULE_FACTORY"));
+			Assert.Equal(1, pGame.getPopulation());
 		}
 
 		[Fact]
