@@ -113,13 +113,14 @@ namespace Offworld.GameCore
 			}
 			TileServer pTile = tileServer();
 			PlayerServer pOwner = mGame.playerServer(getOwner());
+			int iConnections = getConnections();
 			if (Globals.Infos.building(meType).miEntertainment > 0)
 			{
-				pOwner.changeMoney(mGame.scaleOutput(mGame.entertainmentProfit(meType, pTile, getOwner(), false, false), pTile, getConnections(), false));
+				pOwner.changeMoney(mGame.scaleOutput(mGame.entertainmentProfit(meType, pTile, getOwner(), false, false), pTile, iConnections, false));
 			}
 			for (ResourceType eResource = 0; eResource < Globals.Infos.resourcesNum(); eResource++)
 			{
-				pOwner.changeResourceStockpile(eResource, mGame.scaleOutput(mGame.getBuildingResourceMade(meType, eResource, pTile) * 1000, pTile, getConnections(), false));
+				pOwner.changeResourceStockpile(eResource, mGame.scaleOutput(mGame.getBuildingResourceMade(meType, eResource, pTile) * 1000, pTile, iConnections, false));
 				pOwner.spend(eResource, mGame.getBuildingResourceUsed(meType, eResource, pTile));
 			}
 		}
