@@ -473,11 +473,7 @@ namespace Offworld.GameCore
 																		TileServer pAdjacentTile = gameServer ().tileServerAdjacent (tile, eDirection);
 																		if (pAdjacentTile != null) {
 																			for (ResourceType eResource = 0; eResource < infos().resourcesNum(); eResource++) {
-																				// The bonus is taken from the centre tile for each
-																				// footprint direction, not from the adjacent tile,
-																				// so the same bonus is counted once per footprint
-																				// tile.
-																				iDebt += HQClient.resourceBonus (eResource, tile, getPlayer (), eLoopHQ, gameServer (), infos ());
+																				iDebt += HQClient.resourceBonus (eResource, pAdjacentTile, getPlayer (), eLoopHQ, gameServer (), infos ());
 																			}
 																		}
 																	}
@@ -638,6 +634,7 @@ namespace Offworld.GameCore
 								}
 							}
 						}
+						if (bValid) break;
 					}
 				}
 				return bValid;

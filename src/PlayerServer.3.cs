@@ -716,7 +716,8 @@ namespace Offworld.GameCore
 				}
 			}
 
-			return iTotalPercent;
+			// Money still short of the cost after selling what it could.
+			return getMoney(false) * 100 / iCost;
 		}
 
 

@@ -254,7 +254,7 @@ namespace Offworld.GameCore
 						}
 
 						// Sell
-						else if( iQuantity > iBaseQuantity && !AI_saveResource( eResource ) )
+						if( iQuantity > iBaseQuantity && !AI_saveResource( eResource ) )
 						{
 							// Sell at least the recent average production rate, scaled down, so a
 							// fast producer dumps more than the fixed minimum.
@@ -637,8 +637,8 @@ namespace Offworld.GameCore
 				// gives the end rating.
 				BondType eBondEnd = ( BondType )Utils.clamp( ( int )getBondRating() + iBondRatingChange, 0, ( int )infos().bondsNum() - 1 );
 
-				// A rating change is valued by the interest difference on current debt; a change
-				// that raises the interest rate adds value here.
+				// A rating change is valued by the interest difference on current debt; the debt
+				// is negative, so a change that raises the interest rate takes value away.
 				iValue -= getDebt() * getInterestRate( eBondStart ) / 100;
 				iValue += getDebt() * getInterestRate( eBondEnd ) / 100;
 			}

@@ -113,7 +113,7 @@ namespace Offworld.GameCore
 									HQServer pHQ = pUnit.ownerServer().findClosestHQServer(pUnit.tileServer());
 									if (pHQ != null)
 									{
-										pUnit.ownerServer().createUnit(pUnit.getType(), pUnit.getConstructionType(), pHQ.tileServer()).setMissionInfo(eMission, iData, false);
+										pUnit.ownerServer().createUnit(pUnit.getType(), pUnit.getConstructionType(), pHQ.tileServer())?.setMissionInfo(eMission, iData, false);
 									}
 								}
 								aeSabotagedPlayers.Add(pUnit.getOwner());

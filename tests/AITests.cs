@@ -171,6 +171,12 @@ namespace Offworld.GameCore.Tests
 
 			callUntil(() => mAI.getWholeResourceStockpile(eResource, false) > iStock, "AI_doMarket");
 
+			// Twice the base quantity at over five times the base price is sold.
+			ResourceType eDear = TestGame.type<ResourceType>("RESOURCE_ALUMINUM");
+			mGame.marketServer().buy(eDear, TestGame.INFOS.resource(eDear).miMarketPrice * 5);
+			mAI.changeWholeResourceStockpile(eDear, 60 - mAI.getWholeResourceStockpile(eDear, false));
+			callUntil(() => mAI.getWholeResourceStockpile(eDear, false) < 60, "AI_doMarket");
+
 			mAI.changeMoney(-mAI.getMoney(false));
 			Assert.True(mAI.AI_fundResources(100, 1, false, false));
 			Assert.True(mAI.getMoney(false) >= 100);
