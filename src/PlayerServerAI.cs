@@ -425,7 +425,7 @@ namespace Offworld.GameCore
                                     {
                                         if (!playerServer.isSubsidiary())
                                         {
-                                            if (canBuyShares(playerServer.getPlayer(), false) && AI_fundResources(getBuySharePrice(playerServer.getPlayer()), MIN_PRICE_MULTIPLIER_PATENT, true, true, null, null, false))
+                                            if (canBuyShares(playerServer.getPlayer(), false) && AI_fundResources(getBuySharePrice(playerServer.getPlayer()), 40, true, true, null, null, false))
                                             {
                                                 int iSharePrice = playerServer.getSharePrice();
                                                 iSharePrice += gameServer().random().Next(100);
@@ -441,7 +441,7 @@ namespace Offworld.GameCore
                             }
                             if (eBestPickUp != PlayerType.NONE)
                             {
-                                AI_fundResources(getBuySharePrice(eBestPickUp), MIN_PRICE_MULTIPLIER_PATENT, true, false, null, null, false);
+                                AI_fundResources(getBuySharePrice(eBestPickUp), 40, true, false, null, null, false);
                                 buyShares(eBestPickUp);
                                 return;
                             }

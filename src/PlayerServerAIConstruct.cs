@@ -37,7 +37,7 @@ namespace Offworld.GameCore
 					return true;
 
 				// Best Building value (won't replace)
-				if (AI_doConstructBestBuilding(MIN_PRICE_MULTIPLIER_RESEARCH, 100))
+				if (AI_doConstructBestBuilding(30, 100))
 					return true;
 			}
 			return false;
@@ -930,7 +930,7 @@ namespace Offworld.GameCore
 								return true;
 							}
 
-							if (AI_doConstructBestBuilding(MIN_PRICE_MULTIPLIER_PATENT, 75))
+							if (AI_doConstructBestBuilding(40, 75))
 							{
 								if (AI_LOGGING)
 									UnityEngine.Debug.Log("---->(because of 1 Claim)");

@@ -144,7 +144,7 @@ namespace Offworld.GameCore
 				iValue += HQInfo.miBuildingHQLevel * -20;
 				iValue += HQInfo.miClaims * 60;
 				iValue += HQInfo.miClaimsPerUpgrade * 120;
-				iValue += HQInfo.miShares * MIN_PRICE_MULTIPLIER_PATENT;
+				iValue += HQInfo.miShares * 40;
 				iValue += HQInfo.miMovementModifier / 2;
 				iValue += HQInfo.miBlackMarketHostileTimeModifier * -4;
 				iValue += HQInfo.miFrozenEffectModifier * -2;
@@ -158,7 +158,7 @@ namespace Offworld.GameCore
 					iValue += 20;
 				}
 				if (HQInfo.mbLicensePatents) {
-					iValue += MIN_PRICE_MULTIPLIER_PATENT;
+					iValue += 40;
 				}
 
 				int iBaseResourceValue = infos ().resource (HQInfo.meBaseResource).miMarketPrice;
@@ -180,7 +180,7 @@ namespace Offworld.GameCore
 
 
 				for (SabotageType iLoop = 0; iLoop < (SabotageType)infos().sabotagesNum(); iLoop++) {
-					iValue += HQInfo.maiUpgradeSabotage[(int)iLoop] * MIN_PRICE_MULTIPLIER_PATENT;
+					iValue += HQInfo.maiUpgradeSabotage[(int)iLoop] * 40;
 				}
 
 				for (OrderType iLoop = OrderType.PATENT; iLoop < OrderType.NUM_TYPES; iLoop++) {
@@ -188,7 +188,7 @@ namespace Offworld.GameCore
 				}
 
 				for (TechnologyLevelType iLoop = 0; iLoop < infos ().technologyLevelsNum(); iLoop++) {
-					iValue += infos ().technologyLevel (iLoop).maiHQClaims [HQInfo.miType] * MIN_PRICE_MULTIPLIER_PATENT;
+					iValue += infos ().technologyLevel (iLoop).maiHQClaims [HQInfo.miType] * 40;
 				}
 
 				for (BuildingType iLoop = 0; iLoop < (BuildingType)infos().buildingsNum(); iLoop++) {
@@ -204,7 +204,7 @@ namespace Offworld.GameCore
 				for (ResourceType iLoop = 0; iLoop < infos().resourcesNum(); iLoop++) {
 					ResourceType eReplaceResource = HQInfo.maeResourceReplace[(int)iLoop];
 					if (eReplaceResource != ResourceType.NONE) {
-						iValue += Math.Max(0, infos().resource(iLoop).miMarketPrice - infos().resource(eReplaceResource).miMarketPrice) + MIN_PRICE_MULTIPLIER_PATENT;
+						iValue += Math.Max(0, infos().resource(iLoop).miMarketPrice - infos().resource(eReplaceResource).miMarketPrice) + 40;
 					}
 				}
 
@@ -452,7 +452,7 @@ namespace Offworld.GameCore
 															// 1/3, and it is back to full value at distance 20.
 															if (iClosestHqDistance < 20) {
 																iValue *= 10 + iClosestHqDistance;
-																iValue /= MIN_PRICE_MULTIPLIER_RESEARCH;
+																iValue /= 30;
 															}
 														}
 														for (int iLoop = 0; iLoop < cityTiles.Count; iLoop++) {

@@ -227,19 +227,19 @@ namespace Offworld.GameCore
 							// with a small base price.
 							if( iPrice <= Math.Max( 1, infos().resource( eResource ).miMarketPrice / 20 ) )
 							{
-								iTradePercent = 8 * 10;
+								iTradePercent = 80;
 							}
 							else if( iPrice <= Math.Max( 2, infos().resource( eResource ).miMarketPrice / 14 ) )
 							{
-								iTradePercent = MIN_PRICE_MULTIPLIER_PATENT;
+								iTradePercent = 40;
 							}
 							else if( iPrice <= Math.Max( 3, infos().resource( eResource ).miMarketPrice / 9 ) )
 							{
-								iTradePercent = 2 * 10;
+								iTradePercent = 20;
 							}
 							else if( iPrice <= Math.Max( 4, infos().resource( eResource ).miMarketPrice / 6 ) )
 							{
-								iTradePercent = 1 * 10;
+								iTradePercent = 10;
 							}
 
 							if( iTradePercent != 0 )
@@ -266,15 +266,15 @@ namespace Offworld.GameCore
 							// (2x to 5x), the more is sold.
 							if( iPrice > infos().resource( eResource ).miMarketPrice * 5 )
 							{
-								iTradePercent = -Math.Max( 8 * 10, iResourceChangeRate );
+								iTradePercent = -Math.Max( 80, iResourceChangeRate );
 							}
 							else if( iPrice > infos().resource( eResource ).miMarketPrice * 4 )
 							{
-								iTradePercent = -Math.Max( MIN_PRICE_MULTIPLIER_PATENT, iResourceChangeRate );
+								iTradePercent = -Math.Max( 40, iResourceChangeRate );
 							}
 							else if( iPrice > infos().resource( eResource ).miMarketPrice * 3 )
 							{
-								iTradePercent = -Math.Max( 2 * 10, iResourceChangeRate );
+								iTradePercent = -Math.Max( 20, iResourceChangeRate );
 							}
 							else if( iPrice > infos().resource( eResource ).miMarketPrice * 2 )
 							{
@@ -387,13 +387,13 @@ namespace Offworld.GameCore
 				// calculate price for 1 + 90% of 1 + 81% of 1 etc
 				int iLast = 1;
 				iHighestResourcePrice = 0;
-				// Each full step of MIN_PRICE_MULTIPLIER_PATENT in price is valued at a
+				// Each full step of 40 in price is valued at a
 				// geometrically shrinking share (90%, 81%, ...) of that step, and the remainder
 				// below one step is added at full value, so high prices are discounted against
 				// diminishing returns.
-				while( iPrice > MIN_PRICE_MULTIPLIER_PATENT )
+				while( iPrice > 40 )
 				{
-					int iPriceAdjusted = MIN_PRICE_MULTIPLIER_PATENT;
+					int iPriceAdjusted = 40;
 					// Integer division truncates at every multiply by 9/10, so after enough steps
 					// iPriceAdjusted reaches zero and later steps add nothing; the loop still ends
 					// because iPrice falls by one step per pass.
@@ -406,7 +406,7 @@ namespace Offworld.GameCore
 					iHighestResourcePrice += iPriceAdjusted;
 
 					iLast++;
-					iPrice -= MIN_PRICE_MULTIPLIER_PATENT;
+					iPrice -= 40;
 				}
 
 				iHighestResourcePrice += iPrice;
@@ -417,9 +417,9 @@ namespace Offworld.GameCore
 			// Plunder
 			if( infos().sabotage( eSabotage ).miPlunderQuantity > 0 )
 			{
-				// Starts at MIN_PRICE_MULTIPLIER_PATENT so plunder keeps a floor value even when
+				// Starts at 40 so plunder keeps a floor value even when
 				// no unit carries cargo.
-				int iHighestCargoPrice = MIN_PRICE_MULTIPLIER_PATENT;
+				int iHighestCargoPrice = 40;
 				for( PlayerType ePlayer = 0; ePlayer < gameServer().getNumPlayers(); ePlayer++ )
 				{
 					PlayerServer pPlayer = gameServer().playerServer( ePlayer );
@@ -1075,7 +1075,7 @@ namespace Offworld.GameCore
 						if( pTile.isOwnerReal() && // tile type
 							!pBuilding.isFrozen() && !pBuilding.isHalf() &&
 							!pBuilding.isOverload() && !pBuilding.isClosed( getTeam() ) && // open
-							pBuilding.calculateOpenCount( 60, getTeam() ) >= MIN_PRICE_MULTIPLIER_PATENT )
+							pBuilding.calculateOpenCount( 60, getTeam() ) >= 40 )
 						{
 							// base off the "sell value"
 							int iBuildingValue = AI_buildingValueTotal( pBuilding.getType(), pTile, pPlayer.getPlayer(), pBuilding.getConnections(), true, false, false, false );
