@@ -32,7 +32,7 @@ namespace Offworld.GameCore
 				TileServer bestScanTile = null;
 				int bestScanValue = 0;
 				int scanRange = innerScanRange ();
-				int halfNumScannableTiles = 0;
+				int scanOdds = 0;
 
 				MapClient map = gameServer ().mapClient ();
 				PlayerType player = getPlayer ();
@@ -73,7 +73,7 @@ namespace Offworld.GameCore
 
 					// We don't want to enumerate all scannable tiles, since that would become slow for larger maps.
 
-					halfNumScannableTiles = numScannableTiles / 100;
+					scanOdds = numScannableTiles / 100;
 				}
 
 				using (new UnityProfileScope ("Player::scannableTileLoop")) {
@@ -81,7 +81,7 @@ namespace Offworld.GameCore
 						// Each scannable tile is kept with odds of 1 in (numScannableTiles / 100 +
 						// 1), so roughly a hundred candidates get evaluated however large the map
 						// is. For example, 1,000 scannable tiles gives odds of 1 in 11.
-						if (!maCanScanTilesCache [i] || game.random().Next(halfNumScannableTiles + 1) != 0) {
+						if (!maCanScanTilesCache [i] || game.random().Next(scanOdds + 1) != 0) {
 							continue;
 						}
 
@@ -117,7 +117,7 @@ namespace Offworld.GameCore
 							// gain is never scanned.
 							value += game.random().Next(1000) + game.random().Next(1000);
 							if (value > bestScanValue) {
-								bestScanTile = (GameCore.TileServer)scanTile;
+								bestScanTile = (TileServer)scanTile;
 								bestScanValue = value;
 							}
 						}
@@ -179,32 +179,32 @@ namespace Offworld.GameCore
 				}
 
 
-				for (SabotageType iLoop = 0; iLoop < (SabotageType)infos().sabotagesNum(); iLoop++) {
-					iValue += HQInfo.maiUpgradeSabotage[(int)iLoop] * 40;
+				for (SabotageType eLoop = 0; eLoop < infos().sabotagesNum(); eLoop++) {
+					iValue += HQInfo.maiUpgradeSabotage[(int)eLoop] * 40;
 				}
 
-				for (OrderType iLoop = OrderType.PATENT; iLoop < OrderType.NUM_TYPES; iLoop++) {
-					iValue += HQInfo.maiOrderModifier [(int)iLoop] / 2;
+				for (OrderType eLoop = OrderType.PATENT; eLoop < OrderType.NUM_TYPES; eLoop++) {
+					iValue += HQInfo.maiOrderModifier [(int)eLoop] / 2;
 				}
 
-				for (TechnologyLevelType iLoop = 0; iLoop < infos ().technologyLevelsNum(); iLoop++) {
-					iValue += infos ().technologyLevel (iLoop).maiHQClaims [HQInfo.miType] * 40;
+				for (TechnologyLevelType eLoop = 0; eLoop < infos ().technologyLevelsNum(); eLoop++) {
+					iValue += infos ().technologyLevel (eLoop).maiHQClaims [HQInfo.miType] * 40;
 				}
 
-				for (BuildingType iLoop = 0; iLoop < (BuildingType)infos().buildingsNum(); iLoop++) {
-					if (!gameServer ().isBuildingUnavailable (iLoop) && Utils.isBuildingValid(iLoop, HQInfo.meType)) {
-						iValue += infos().building(iLoop).miEntertainment * 20;
-						iValue += infos().building(iLoop).miEntertainmentModifier / 2;
-						if (infos().building(iLoop).mbSelfInput) {
+				for (BuildingType eLoop = 0; eLoop < infos().buildingsNum(); eLoop++) {
+					if (!gameServer ().isBuildingUnavailable (eLoop) && Utils.isBuildingValid(eLoop, HQInfo.meType)) {
+						iValue += infos().building(eLoop).miEntertainment * 20;
+						iValue += infos().building(eLoop).miEntertainmentModifier / 2;
+						if (infos().building(eLoop).mbSelfInput) {
 							iValue += 50;
 						}
 					}
 				}
 
-				for (ResourceType iLoop = 0; iLoop < infos().resourcesNum(); iLoop++) {
-					ResourceType eReplaceResource = HQInfo.maeResourceReplace[(int)iLoop];
+				for (ResourceType eLoop = 0; eLoop < infos().resourcesNum(); eLoop++) {
+					ResourceType eReplaceResource = HQInfo.maeResourceReplace[(int)eLoop];
 					if (eReplaceResource != ResourceType.NONE) {
-						iValue += Math.Max(0, infos().resource(iLoop).miMarketPrice - infos().resource(eReplaceResource).miMarketPrice) + 40;
+						iValue += Math.Max(0, infos().resource(eLoop).miMarketPrice - infos().resource(eReplaceResource).miMarketPrice) + 40;
 					}
 				}
 
@@ -283,7 +283,7 @@ namespace Offworld.GameCore
 				TileServer bestTile = null;
 				HQType eBestHQ = HQType.NONE;
 				int iBestValue = 0;
-				int iBestDebt = 0;
+				int iBestResourceBonus = 0;
 				int iMaxValue = 0;
 
 				{
@@ -299,7 +299,7 @@ namespace Offworld.GameCore
 						int iMaxStepDistance = Utils.maxStepDistance (gameServer ());
 						List<TileServer> hqTiles = new List<TileServer> ();
 						foreach (HQClient hq in gameServer().getHQDictionary().Values) {
-							hqTiles.Add ((hq.tileClient()) as TileServer);
+							hqTiles.Add (hq.tileClient() as TileServer);
 						}
 						List<TileServer> cityTiles = new List<TileServer> ();
 						foreach (int iCityID in getHQList()) {
@@ -323,21 +323,20 @@ namespace Offworld.GameCore
 									// On pass 1 this starts the HQ type as valid. On pass 0 it
 									// starts as invalid, and the building check has to make it
 									// valid.
-									int iValidZeroPass = (iPass == 0) ? 0 : 1;
-									bool iValidOnePass = iValidZeroPass != 0;
-									if (!iValidOnePass) {
-										iValidOnePass = AI_checkFoundBuildingValid (iValidOnePass, loopHQInfo);
+									bool bValid = (iPass != 0);
+									if (!bValid) {
+										bValid = AI_checkFoundBuildingValid (bValid, loopHQInfo);
 										if (iPass == 0) {
-											iValidOnePass = AI_checkFoundResourceValid (iValidOnePass, loopHQInfo);
+											bValid = AI_checkFoundResourceValid (bValid, loopHQInfo);
 										}
 									}
 									if (iPass == 0) {
 										// On pass 0, if the rules set favours the personality, the
 										// HQ type's personality modifier alone decides whether the
 										// type is valid. This overrides the checks above.
-										iValidOnePass = AI_checkFoundRulesValid (iValidOnePass, loopHQInfo);
+										bValid = AI_checkFoundRulesValid (bValid, loopHQInfo);
 									}
-									if (iValidOnePass) {
+									if (bValid) {
 										int iFoundBaseValue = AI_HQFoundBaseValue (loopHQInfo);
 										if (iFoundBaseValue > 0) {
 											using (new UnityProfileScope ("PlayerServer.findBestHQFoundTile")) {
@@ -465,15 +464,15 @@ namespace Offworld.GameCore
 														// The max value is tracked only from tiles that pass
 														// the minimum check, so it reflects the best valid
 														// site and not just the chosen one.
-														if (iPass != 0 ? true : gameServer ().AI_isTileFoundMinimum (tile, eLoopHQ, getPlayer ())) {
+														if (iPass != 0 || gameServer ().AI_isTileFoundMinimum (tile, eLoopHQ, getPlayer ())) {
 															if (iValue >= iBestValue && tile.getVisibility (getPlayer ()) == VisibilityType.VISIBLE && canFound (tile, eLoopHQ, true)) {
-																int iDebt = 0;
+																int iResourceBonus = 0;
 																for (DirectionType eDirection = 0; eDirection < DirectionType.NUM_TYPES; eDirection++) {
 																	if (loopHQInfo.mabFootprint [(int)eDirection]) {
 																		TileServer pAdjacentTile = gameServer ().tileServerAdjacent (tile, eDirection);
 																		if (pAdjacentTile != null) {
 																			for (ResourceType eResource = 0; eResource < infos().resourcesNum(); eResource++) {
-																				iDebt += HQClient.resourceBonus (eResource, pAdjacentTile, getPlayer (), eLoopHQ, gameServer (), infos ());
+																				iResourceBonus += HQClient.resourceBonus (eResource, pAdjacentTile, getPlayer (), eLoopHQ, gameServer (), infos ());
 																			}
 																		}
 																	}
@@ -481,11 +480,11 @@ namespace Offworld.GameCore
 																// A tile with an equal value can still take over if
 																// it has more resource bonus. Ties on both leave the
 																// earlier pick in place.
-																if (iValue > iBestValue || iDebt > iBestDebt) {
+																if (iValue > iBestValue || iResourceBonus > iBestResourceBonus) {
 																	bestTile = tile;
 																	eBestHQ = eLoopHQ;
 																	iBestValue = iValue;
-																	iBestDebt = iDebt;
+																	iBestResourceBonus = iResourceBonus;
 																}
 															}
 															if (iValue > iMaxValue) {
@@ -512,12 +511,12 @@ namespace Offworld.GameCore
 						bool bDoFound = false;
 						if (gameServer ().isGameOption (GameOptionType.REVEAL_MAP)) {
 						// When the map is revealed, founding happens only if the player's share of
-						// the found money is more than the negative of the best debt.
-						if (gameServer ().getFoundMoney () / infos().personality(getPersonality()).miFoundMoneyDivisor > -iBestDebt)
+						// the found money is more than minus the best tile's resource bonus.
+						if (gameServer ().getFoundMoney () / infos().personality(getPersonality()).miFoundMoneyDivisor > -iBestResourceBonus)
 						{
 							if (AI_LOGGING)
 							{
-								UnityEngine.Debug.Log("Found " + iBestDebt + " vs $" + gameServer().getFoundMoney());
+								UnityEngine.Debug.Log("Found " + iBestResourceBonus + " vs $" + gameServer().getFoundMoney());
 							}
 							bDoFound = true;
 						}
@@ -561,7 +560,7 @@ namespace Offworld.GameCore
 		protected virtual bool AI_checkFoundBuildingValid(bool bValid, InfoHQ loopHQInfo)
 		{
 			using (new UnityProfileScope ("PlayerServer.AI_checkFoundBuildingValid")) {
-				for (BuildingType eLoopBuilding = 0; eLoopBuilding < (BuildingType)infos().buildingsNum(); eLoopBuilding++)
+				for (BuildingType eLoopBuilding = 0; eLoopBuilding < infos().buildingsNum(); eLoopBuilding++)
 				{
 					if (canEverConstruct(eLoopBuilding, true, true))
 					{
@@ -579,29 +578,29 @@ namespace Offworld.GameCore
 							}
 							else if (infos().building(eLoopBuilding).mbSelfInput)
 							{
-								for (ResourceType eResourceTraitTest = 0; eResourceTraitTest < infos().resourcesNum(); eResourceTraitTest++)
+								for (ResourceType eInputResource = 0; eInputResource < infos().resourcesNum(); eInputResource++)
 								{
-									if (infos().building(eLoopBuilding).maiResourceInput[(int)eResourceTraitTest] > 0)
+									if (infos().building(eLoopBuilding).maiResourceInput[(int)eInputResource] > 0)
 									{
-										if (gameServer().getResourceRateCount(eResourceTraitTest) > 0)
+										if (gameServer().getResourceRateCount(eInputResource) > 0)
 										{
 											bValid = true;
 											break;
 										}
 										else
 										{
-											for (TerrainType eLoopTerrain = 0; eLoopTerrain < (TerrainType)infos().terrainsNum(); eLoopTerrain++)
+											for (TerrainType eLoopTerrain = 0; eLoopTerrain < infos().terrainsNum(); eLoopTerrain++)
 											{
-												if (infos().terrain(eLoopTerrain).maiResourceRate[(int)eResourceTraitTest] > 0 && gameServer().getTerrainCount(eLoopTerrain) > 0 && gameServer().canTerrainHaveBuilding(eLoopTerrain, eLoopBuilding))
+												if (infos().terrain(eLoopTerrain).maiResourceRate[(int)eInputResource] > 0 && gameServer().getTerrainCount(eLoopTerrain) > 0 && gameServer().canTerrainHaveBuilding(eLoopTerrain, eLoopBuilding))
 												{
 													bValid = true;
 													break;
 												}
 											}
 											if (bValid) break;
-											for (IceType eLoopIce = IceType.WATER; eLoopIce < (IceType)infos().icesNum(); eLoopIce++)
+											for (IceType eLoopIce = IceType.WATER; eLoopIce < infos().icesNum(); eLoopIce++)
 											{
-												if (infos().ice(eLoopIce).maiAverageResourceRate[(int)eResourceTraitTest] > 0 && gameServer().getIceCount(eLoopIce) > 0)
+												if (infos().ice(eLoopIce).maiAverageResourceRate[(int)eInputResource] > 0 && gameServer().getIceCount(eLoopIce) > 0)
 												{
 													bValid = true;
 													break;
@@ -614,17 +613,17 @@ namespace Offworld.GameCore
 							}
 							else
 							{
-								for (ResourceType eResourceTraitTest = 0; eResourceTraitTest < infos().resourcesNum(); eResourceTraitTest++)
+								for (ResourceType eInputResource = 0; eInputResource < infos().resourcesNum(); eInputResource++)
 								{
-									if (infos().building(eLoopBuilding).maiResourceInput[(int)eResourceTraitTest] > 0)
+									if (infos().building(eLoopBuilding).maiResourceInput[(int)eInputResource] > 0)
 									{
 										// If a building needs an input, it is valid only when some
 										// constructible building yields that input. Each input
 										// resets the result, so the last input checked decides it.
 										bValid = false;
-										for (BuildingType eYieldBuilding = 0; eYieldBuilding < (BuildingType)infos().buildingsNum(); eYieldBuilding++)
+										for (BuildingType eYieldBuilding = 0; eYieldBuilding < infos().buildingsNum(); eYieldBuilding++)
 										{
-											if (Utils.isBuildingYield(eYieldBuilding, eResourceTraitTest, gameServer()) && canEverConstruct(eYieldBuilding, true, true))
+											if (Utils.isBuildingYield(eYieldBuilding, eInputResource, gameServer()) && canEverConstruct(eYieldBuilding, true, true))
 											{
 												bValid = true;
 												break;
@@ -695,9 +694,9 @@ namespace Offworld.GameCore
 					{
 						// This is valid only when the personality gives this HQ type a positive
 						// modifier.
-						if (!bValid) bValid = true;
+						bValid = true;
 					}
-					else if (bValid) bValid = false;
+					else bValid = false;
 				}
 				return bValid;
 			}
@@ -705,7 +704,7 @@ namespace Offworld.GameCore
 
 		protected virtual bool AI_returnClaimSabotage(TileServer pTile)
 		{
-			for (SabotageType eLoop = 0; eLoop < (SabotageType)infos().sabotagesNum(); eLoop++)
+			for (SabotageType eLoop = 0; eLoop < infos().sabotagesNum(); eLoop++)
 			{
 				if (infos().sabotage(eLoop).mbReturnClaim && getSabotageCount(eLoop) > 0 && canReturnClaim(pTile, true))
 				{
@@ -768,7 +767,7 @@ namespace Offworld.GameCore
 				if (bNew) {
 					// A new building counts one extra connection once the player has more than one
 					// claim or already owns or is building this type.
-					if ((getClaims() > 1 || getRealConstructionCount(eBuilding) + getRealBuildingCount(eBuilding) > 0)) {
+					if (getClaims() > 1 || getRealConstructionCount(eBuilding) + getRealBuildingCount(eBuilding) > 0) {
 						++iNumConnections;
 					}
 				}
@@ -794,21 +793,21 @@ namespace Offworld.GameCore
 					{
 						// Buildings that yield only energy stay on as long as they break even,
 						// with debt counted at 100. Other buildings must earn at least -5.
-						bool isYield = Utils.isBuildingYield(building.getType(), infos().Globals.ENERGY_RESOURCE, gameServer());
-						if (isYield)
+						bool bEnergyOnly = Utils.isBuildingYield(building.getType(), infos().Globals.ENERGY_RESOURCE, gameServer());
+						if (bEnergyOnly)
 						{
 							for (ResourceType eResource = 0; eResource < infos().resourcesNum(); eResource++)
 							{
 								if (eResource != infos().Globals.ENERGY_RESOURCE && Utils.isBuildingYield(building.getType(), eResource, gameServer()))
 								{
-									isYield = false;
+									bEnergyOnly = false;
 									break;
 								}
 							}
 						}
 						// The state is toggled only when it differs from what is wanted, so a
 						// building that was already on or off is left as it is.
-						if (building.isOff() != AI_turnOffBuilding(building.getType(), pTile, isYield ? 0 : -5, isYield ? 100 : iDebtMultiplier, false))
+						if (building.isOff() != AI_turnOffBuilding(building.getType(), pTile, bEnergyOnly ? 0 : -5, bEnergyOnly ? 100 : iDebtMultiplier, false))
 						{
 							building.toggleOff();
 							if (AI_LOGGING && building.isOff())
@@ -841,20 +840,20 @@ namespace Offworld.GameCore
 		{
 			using (new UnityProfileScope ("Player::AI_connectionTileValue")) {
 				int iEmptyDirectionsMax = 0;
-				int iEmptyDirectionsValue = 0;
+				int iLeadingEmptyDirections = 0;
 				int iEmptyDirections = 0;
-				for (var direction = DirectionType.NW; direction < DirectionType.NUM_TYPES; ++direction) {
-					TileServer closeTile = gameServer().tileServerAdjacent(pTile, direction);
-					bool emptyDirection = false;
-					if (closeTile != null && closeTile.getHeight() == pTile.getHeight() && gameServer().playerServer(getPlayer()).canConstructTile(closeTile, eBuilding, false)) {
-						emptyDirection = true;
+				for (DirectionType eDirection = DirectionType.NW; eDirection < DirectionType.NUM_TYPES; ++eDirection) {
+					TileServer pAdjacentTile = gameServer().tileServerAdjacent(pTile, eDirection);
+					bool bEmptyDirection = false;
+					if (pAdjacentTile != null && pAdjacentTile.getHeight() == pTile.getHeight() && gameServer().playerServer(getPlayer()).canConstructTile(pAdjacentTile, eBuilding, false)) {
+						bEmptyDirection = true;
 					}
-					if (emptyDirection) {
+					if (bEmptyDirection) {
 						// This counts open directions only while they form an unbroken run
 						// starting at NW. That leading run is what gets joined to the trailing run
 						// once the loop ends.
-						if (iEmptyDirections == (int)direction) {
-							++iEmptyDirectionsValue;
+						if (iEmptyDirections == (int)eDirection) {
+							++iLeadingEmptyDirections;
 						}
 						++iEmptyDirections;
 					} else {
@@ -866,7 +865,7 @@ namespace Offworld.GameCore
 				// run counted from NW, so both are joined into one arc. When every direction is
 				// open, the total already equals NUM_TYPES and nothing is added.
 				if (iEmptyDirections > 0 && iEmptyDirections < (int)DirectionType.NUM_TYPES) {
-					iEmptyDirectionsMax = Math.Max(iEmptyDirectionsMax, iEmptyDirections + iEmptyDirectionsValue);
+					iEmptyDirectionsMax = Math.Max(iEmptyDirectionsMax, iEmptyDirections + iLeadingEmptyDirections);
 				}
 				// Fewer open neighbours and a shorter longest open arc both raise the value. An
 				// arc of 3 or more adds nothing; an arc of 0 adds 150.
