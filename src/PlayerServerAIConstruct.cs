@@ -94,13 +94,12 @@ namespace Offworld.GameCore
 			if (!isWinEligible())
 				return 0;
 
-			int i;
 			int iRival;
 
-			int iCount = 0;
-			for (i = 0; i < (int)gameServer().getNumPlayers(); i++)
+			int iValue = 0;
+			for (PlayerType ePlayer = 0; ePlayer < gameServer().getNumPlayers(); ePlayer++)
 			{
-				PlayerServer pRival = gameServer().playerServer((PlayerType)i);
+				PlayerServer pRival = gameServer().playerServer(ePlayer);
 				if (pRival.isWinEligible())
 				{
 					if (pRival.getTeam() != getTeam() && pRival.getEntertainment() > 0)
@@ -111,11 +110,11 @@ namespace Offworld.GameCore
 						// entertainment 3, the rival adds 120 / 5 = 24.
 						iRival /= (int)gameServer().getNumPlayers() + 1;
 
-						iCount += iRival;
+						iValue += iRival;
 					}
 				}
 			}
-			return iCount;
+			return iValue;
 		}
 
 
@@ -186,7 +185,7 @@ namespace Offworld.GameCore
 
 						// A building that earns revenue but is not connected to the HQ is not
 						// offered for replacement, unless it yields the energy resource.
-						if (iCurrentValue > 0 && !pTile.isConnectedToHQ() && !(Utils.isBuildingYield(pBuilding.getType(), infos().Globals.ENERGY_RESOURCE, gameServer())))
+						if (iCurrentValue > 0 && !pTile.isConnectedToHQ() && !Utils.isBuildingYield(pBuilding.getType(), infos().Globals.ENERGY_RESOURCE, gameServer()))
 							continue;
 
 						TileServer pNewBest = null;
@@ -700,7 +699,7 @@ namespace Offworld.GameCore
 
 							int iSell = getWholeResourceStockpile(eResource, false) - iUnits;
 							if (iSell > 0)
-								trade(eResource, -System.Math.Min(10, Math.Max(0, iSell)), false);
+								trade(eResource, -Math.Min(10, Math.Max(0, iSell)), false);
 						}
 					}
 				}
@@ -789,7 +788,7 @@ namespace Offworld.GameCore
 			// Builds outright only when no extra resources are requested and money covers the
 			// money cost. Otherwise resources are funded while keeping the upgrade reserve and
 			// without selling shares.
-			bool bFund = aiExtraResources == null && !(getMoney(false) < getBuildingMoneyCost(eBuilding, false));
+			bool bFund = aiExtraResources == null && getMoney(false) >= getBuildingMoneyCost(eBuilding, false);
 			if (!bFund)
 			{
 				if (AI_fundResources(0, iMinPriceMultiplier, true, bTest, getBuildingResourceCost(eBuilding), aiExtraResources, false, PlayerType.NONE))
