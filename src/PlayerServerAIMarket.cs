@@ -606,7 +606,7 @@ namespace Offworld.GameCore
 			}
 
 			// bonus
-			if( infos().sabotage( eSabotage ).mbTriggersDefense == false && infos().sabotage( eSabotage ).mbHostile )
+			if( !infos().sabotage( eSabotage ).mbTriggersDefense && infos().sabotage( eSabotage ).mbHostile )
 			{
 				iValue += iBaseValue * 1;
 			}
@@ -1259,13 +1259,13 @@ namespace Offworld.GameCore
 						// A tile with exactly two same-owner neighbours is kept only if the two
 						// are in adjacent directions ((d+5)%6 and (d+1)%6 on a six-way grid); two
 						// neighbours on opposite sides count as a plain line and give false.
-						TileClient pTileAdjacentDiagonal = gameServer().mapServer().tileClientAdjacent( pTile, ( DirectionType )( ( ( ( int )eDirection + 5 ) % 6 ) ) );
+						TileClient pTileAdjacentDiagonal = gameServer().mapServer().tileClientAdjacent( pTile, ( DirectionType )( ( ( int )eDirection + 5 ) % ( int )DirectionType.DIRECTION_NUM ) );
 						if( pTileAdjacentDiagonal != null && pTileAdjacentDiagonal.getOwner() == pTile.getOwner() )
 						{
 							return true;
 						}
 
-						pTileAdjacentDiagonal = gameServer().mapServer().tileClientAdjacent( pTile, ( DirectionType )( ( ( ( int )eDirection + 1 ) % 6 ) ) );
+						pTileAdjacentDiagonal = gameServer().mapServer().tileClientAdjacent( pTile, ( DirectionType )( ( ( int )eDirection + 1 ) % ( int )DirectionType.DIRECTION_NUM ) );
 						if( pTileAdjacentDiagonal != null && pTileAdjacentDiagonal.getOwner() == pTile.getOwner() )
 						{
 							return true;
