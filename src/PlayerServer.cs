@@ -55,10 +55,10 @@ namespace Offworld.GameCore
 				}
 				gameServer().gameEventsServer().AddSabotageReversalEvent(pTile.getDefendSabotage(), eSabotage, pTile.getID(), getPlayer(), pTile.getOwner());
 				gameServer().gameEventsServer().AddSteamStat(pTile.ownerServer(), "CaughtSabotage");
-				gameServer().statsServer().addEvent(getPlayer(), StatEventType.SABOTAGE_CAUGHT, (int)(pTile.getOwner()), (int)(eSabotage), -1, -1);
+				gameServer().statsServer().addEvent(getPlayer(), StatEventType.SABOTAGE_CAUGHT, (int)pTile.getOwner(), (int)eSabotage, -1, -1);
 				if (pSabotage.mbHostile)
 				{
-					gameServer().statsServer().changeStat(StatsType.SABOTAGED, 2, pTile.getOwner(), (int)(eSabotage), 1);
+					gameServer().statsServer().changeStat(StatsType.SABOTAGED, 2, pTile.getOwner(), (int)eSabotage, 1);
 				}
 				// The defend time must be read before the defense is cleared on the next line,
 				// since it comes from the defending sabotage type.
@@ -73,8 +73,8 @@ namespace Offworld.GameCore
 			{
 				
 				List<int> aiSabotagedTiles = new List<int>();
-				List<int> ai_multiUnitData = new List<int>();
-				List<int> ai_multiTileTime = new List<int>();
+				List<int> aiSabotagedUnits = new List<int>();
+				List<int> aiSabotagedTileTimes = new List<int>();
 				
 				AchievementType eAchievement = infos().getType<AchievementType>("ACHIEVEMENT_BOOST_TWO_OFFWORLDS");
 				int iAchievementCount = 0;
@@ -93,7 +93,7 @@ namespace Offworld.GameCore
 					List<UnitServer> aUnits = new List<UnitServer>();
 					foreach (KeyValuePair<int, UnitClient> pair in gameServer().getUnitDictionary())
 					{
-						aUnits.Add((UnitServer)(pair.Value));
+						aUnits.Add((UnitServer)pair.Value);
 					}
 					int iUnitCount = 0;
 					foreach (UnitServer pUnit in aUnits)
@@ -118,11 +118,11 @@ namespace Offworld.GameCore
 								}
 								aeSabotagedPlayers.Add(pUnit.getOwner());
 								aeReportPlayers.Add(pUnit.getOwner());
-								ai_multiUnitData.Add(pUnit.getID());
+								aiSabotagedUnits.Add(pUnit.getID());
 								aiSabotagedTiles.Add(pUnit.tileServer().getID());
-								// Units add a time of 0, so ai_multiTileTime stays index-aligned
+								// Units add a time of 0, so aiSabotagedTileTimes stays index-aligned
 								// with aiSabotagedTiles for the sabotage event.
-								ai_multiTileTime.Add(0);
+								aiSabotagedTileTimes.Add(0);
 								iUnitCount++;
 							}
 						}
@@ -248,7 +248,7 @@ namespace Offworld.GameCore
 									aiSabotagedTiles.Add(pTile2.getID());
 									// One time entry per tile, the longest effect applied there,
 									// keeps this list aligned with aiSabotagedTiles.
-									ai_multiTileTime.Add(iBuildingSabotageTime);
+									aiSabotagedTileTimes.Add(iBuildingSabotageTime);
 									if (infos().achievement(eAchievement2).meSabotage == eSabotage)
 									{
 										iAchievementCount2++;
@@ -356,38 +356,38 @@ namespace Offworld.GameCore
 									aeReportPlayers.Add(pTile2.getOwner());
 								}
 								aiSabotagedTiles.Add(pTile2.getID());
-								ai_multiTileTime.Add(iBuildingSabotageTime);
+								aiSabotagedTileTimes.Add(iBuildingSabotageTime);
 								if (infos().achievement(eAchievement2).meSabotage == eSabotage)
 								{
 									iAchievementCount2++;
 								}
 							}
 
-							TileServer pNewTile2 = null;
+							TileServer pNextTile = null;
 							int iBestAdjacentTileValue = 0;
 							// Tiles already hit by the area effect or earlier in the chain are
 							// skipped. An undefended neighbour always outscores a defended one,
 							// because the +1000 exceeds any random roll of 1 to 1000. Among equal
 							// tiles the roll picks one.
-							foreach (TileServer pTile3 in gameServer().tileServerAdjacentAll(pTile2))
+							foreach (TileServer pAdjacentTile in gameServer().tileServerAdjacentAll(pTile2))
 							{
-								if (canSabotageTile(pTile3, eSabotage, null) && !aiSabotagedTiles.Contains(pTile3.getID()))
+								if (canSabotageTile(pAdjacentTile, eSabotage, null) && !aiSabotagedTiles.Contains(pAdjacentTile.getID()))
 								{
 									int iAdjacentTileValue = gameServer().random().Next(1000) + 1;
-									if (pTile3.getDefendSabotage() == SabotageType.NONE)
+									if (pAdjacentTile.getDefendSabotage() == SabotageType.NONE)
 									{
 										iAdjacentTileValue += 1000;
 									}
 									if (iAdjacentTileValue > iBestAdjacentTileValue)
 									{
-										pNewTile2 = pTile3;
+										pNextTile = pAdjacentTile;
 										iBestAdjacentTileValue = iAdjacentTileValue;
 									}
 								}
 							}
-							if (pNewTile2 != null)
+							if (pNextTile != null)
 							{
-								pTile2 = pNewTile2;
+								pTile2 = pNextTile;
 							}
 							else
 							{
@@ -482,11 +482,11 @@ namespace Offworld.GameCore
 					{
 						if (isHuman() && pTile.isShowWrongBuilding() && !pTile.showCorrectBuilding(getTeam(), true))
 						{
-							BuildingType eBuilding2 = pTile.getBuildingType();
-							if (eBuilding2 != BuildingType.NONE)
+							BuildingType eBuilding = pTile.getBuildingType();
+							if (eBuilding != BuildingType.NONE)
 							{
 								AchievementType eAchievement2 = infos().getType<AchievementType>("ACHIEVEMENT_MUTINY_HIDDEN_OFFWORLD");
-								if (infos().achievement(eAchievement2).meBuilding == eBuilding2)
+								if (infos().achievement(eAchievement2).meBuilding == eBuilding)
 								{
 									gameServer().gameEventsServer().AddAchievement(getPlayer(), eAchievement2);
 								}
@@ -519,7 +519,7 @@ namespace Offworld.GameCore
 							}
 							else if (pTile.isBuilding())
 							{
-								for (DirectionType eDirection = DirectionType.NW; eDirection < DirectionType.NUM_TYPES; eDirection = (DirectionType)((int)eDirection + 1))
+								for (DirectionType eDirection = DirectionType.NW; eDirection < DirectionType.NUM_TYPES; eDirection++)
 								{
 									TileClient pAdjacentTile = gameServer().tileServerAdjacent(pTile, eDirection);
 									if (pAdjacentTile != null && pAdjacentTile.isTakeover() && pAdjacentTile.getOwner() == getPlayer())
@@ -720,10 +720,10 @@ namespace Offworld.GameCore
 				
 				foreach (PlayerType eSabotagedPlayer in aeSabotagedPlayers)
 				{
-					gameServer().statsServer().addEvent(getPlayer(), StatEventType.SABOTAGE, (int)(eSabotagedPlayer), (int)(eSabotage), -1, -1);
+					gameServer().statsServer().addEvent(getPlayer(), StatEventType.SABOTAGE, (int)eSabotagedPlayer, (int)eSabotage, -1, -1);
 				}
 				
-				gameServer().gameEventsServer().AddSabotageEvent(pTile, getPlayer(), eResourcesChangedPlayer, aiSabotagedTiles, ai_multiUnitData, ai_multiTileTime, aeReportPlayers, eSabotage);
+				gameServer().gameEventsServer().AddSabotageEvent(pTile, getPlayer(), eResourcesChangedPlayer, aiSabotagedTiles, aiSabotagedUnits, aiSabotagedTileTimes, aeReportPlayers, eSabotage);
 			}
 			
 			// This runs on both paths. When the sabotage was caught, the set holds only the
@@ -734,9 +734,9 @@ namespace Offworld.GameCore
 				{
 					gameServer().playerServer(eSabotagedPlayer).incrementSabotagedCount();
 					gameServer().statsServer().changeStat(StatsType.SABOTAGING, 0, getPlayer(), (int)eSabotagedPlayer, 1);
-					gameServer().statsServer().changeStat(StatsType.SABOTAGED, 1, eSabotagedPlayer, (int)(eSabotage), 1);
+					gameServer().statsServer().changeStat(StatsType.SABOTAGED, 1, eSabotagedPlayer, (int)eSabotage, 1);
 				}
-				gameServer().statsServer().changeStat(StatsType.SABOTAGED, 0, getPlayer(), (int)(eSabotage), 1);
+				gameServer().statsServer().changeStat(StatsType.SABOTAGED, 0, getPlayer(), (int)eSabotage, 1);
 			}
 		}
 		
@@ -812,9 +812,9 @@ namespace Offworld.GameCore
 
 						if (gameServer().isCampaign())
 						{
-							IEnumerable<TileClient> tilearray = HQClient.getHQFootprint(pTile, gameClient(), infos().HQ(eHQ));
+							IEnumerable<TileClient> aTiles = HQClient.getHQFootprint(pTile, gameClient(), infos().HQ(eHQ));
 							HashSet<int> siTiles = new HashSet<int>();
-							tilearray.ForEach(tile => siTiles.Add(tile.getID()));
+							aTiles.ForEach(tile => siTiles.Add(tile.getID()));
 
 							for (PerkType ePerk = 0; ePerk < infos().perksNum(); ePerk++)
 							{
@@ -822,7 +822,7 @@ namespace Offworld.GameCore
 								{
 									// Each on-found perk is applied once per copy the player owns,
 									// across all tiles of the HQ footprint.
-									for (int i = getPerkCount(ePerk), j = 0; j < i; j++)
+									for (int iCount = getPerkCount(ePerk), j = 0; j < iCount; j++)
 									{
 										doPerk(ePerk, pTile, siTiles);
 									}
@@ -870,32 +870,32 @@ namespace Offworld.GameCore
 				{
 					spend(eType, iCost);
 					// Resource stats are stored times 1000. A cost of 5 is recorded as 5000.
-					gameServer().statsServer().changeStat(StatsType.RESOURCE, 7, getPlayer(), (int)(eType), iCost * 1000);
+					gameServer().statsServer().changeStat(StatsType.RESOURCE, 7, getPlayer(), (int)eType, iCost * 1000);
 				}
 			}
 		
 			incrementHQLevel();
 			changeClaims(getLevelClaims(getHQLevel()));
 			// The founding claim bonus is cleared once the HQ reaches the bonus level.
-			if ((getHQClaimBonus() == getHQLevel()))
+			if (getHQClaimBonus() == getHQLevel())
 			{
 				setHQClaimBonus(HQLevelType.NONE);
 			}
 			
 			for (SabotageType eSabotage = 0; eSabotage < infos().sabotagesNum(); eSabotage++)
 			{
-				changeSabotageCount(eSabotage, infos().HQ(getHQ()).maiUpgradeSabotage[(int)(eSabotage)]);
+				changeSabotageCount(eSabotage, infos().HQ(getHQ()).maiUpgradeSabotage[(int)eSabotage]);
 			}
 			
 			// immediately apply on-upgrade perks
 			if (gameServer().isCampaign())
 			{
 				TileServer pTile = startingHQServer().tileServer();
-				foreach (InfoPerk pInfo in GameCore.Globals.Infos.perks())
+				foreach (InfoPerk pInfo in infos().perks())
 				{
 					if (pInfo.mbOnUpgrade)
 					{
-						for (int i = getPerkCount(pInfo.meType), j = 0; j < i; j++)
+						for (int iCount = getPerkCount(pInfo.meType), j = 0; j < iCount; j++)
 						{
 							doPerk(pInfo.meType, pTile, null);
 						}
@@ -905,12 +905,12 @@ namespace Offworld.GameCore
 			
 			gameServer().gameEventsServer().AddHQUpgrade(getPlayer(), getHQLevel());
 			
-			gameServer().statsServer().addEvent(getPlayer(), StatEventType.UPGRADE, (int)(getHQLevel()), -1, -1, -1);
+			gameServer().statsServer().addEvent(getPlayer(), StatEventType.UPGRADE, (int)getHQLevel(), -1, -1, -1);
 			
 			if (!isHumanTeam())
 			{
 				// take note if this is the bot with the highest upgrade level to say a quip
-				bool isfirst = true;
+				bool bFirst = true;
 				// The upgrade-first quip plays only when no other living player is at this level
 				// or higher.
 				foreach (PlayerServer pPlayer in gameServer().getPlayerServerAliveAll())
@@ -918,13 +918,13 @@ namespace Offworld.GameCore
 					if (pPlayer.getPlayer() != getPlayer() && (pPlayer.getHQLevel() >= getHQLevel()))
 					{
 						// at least one other player has the same (or a higher) upgrade level
-						isfirst = false;
+						bFirst = false;
 						break;
 					}
 				}
-				if (isfirst)
+				if (bFirst)
 				{
-					TextType eQuip = (TextType)(infos().character(getCharacter()).maeQuipUpgradeFirst[(int)(getHQLevel())]);
+					TextType eQuip = infos().character(getCharacter()).maeQuipUpgradeFirst[(int)getHQLevel()];
 					if (eQuip != TextType.NONE)
 					{
 						AI_quip(PlayerType.NONE, eQuip);

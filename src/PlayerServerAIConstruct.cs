@@ -466,7 +466,7 @@ namespace Offworld.GameCore
 										case OrderType.LAUNCH:
 											// Integer division, so small launch counts in large
 											// games add 0.
-											iValue += gameServer().countRealBuildingOrderCount(OrderType.LAUNCH) * 50 / (int)(gameServer().getNumPlayers());
+											iValue += gameServer().countRealBuildingOrderCount(OrderType.LAUNCH) * 50 / (int)gameServer().getNumPlayers();
 											break;
 									}
 
