@@ -25,22 +25,22 @@ namespace Offworld.GameCore
 			{
 				mGame = pGame;
 				mInfo = pGame.infos();
-				TerrainType accessibleDefaultTerrainType;
+				TerrainType eDefaultTerrain;
 				if (mGame != null)
 				{
-					accessibleDefaultTerrainType = mGame.infos().Globals.DEFAULT_TERRAIN;
-					mSettings = (mGame.gameSettings());
+					eDefaultTerrain = mGame.infos().Globals.DEFAULT_TERRAIN;
+					mSettings = mGame.gameSettings();
 				}
 				else
 				{
-					accessibleDefaultTerrainType = mInfo.Globals.DEFAULT_TERRAIN;
+					eDefaultTerrain = mInfo.Globals.DEFAULT_TERRAIN;
 				}
 				for (int iLoopTerrain = 0; iLoopTerrain < numTerrains(); iLoopTerrain++)
 				{
 					// Adds to any existing entries; calling init twice would double the terrain
 					// list. Every slot starts with the global default terrain and no height, wind
 					// or ice.
-					maTerrainInfos.Add(new TerrainInfo(accessibleDefaultTerrainType, HeightType.NONE, WindType.NONE, IceType.NONE));
+					maTerrainInfos.Add(new TerrainInfo(eDefaultTerrain, HeightType.NONE, WindType.NONE, IceType.NONE));
 				}
 			}
 		}
@@ -51,10 +51,10 @@ namespace Offworld.GameCore
 			{
 				for (int iLoopTile = 0; iLoopTile < numTiles(); iLoopTile++)
 				{
-					TileServer currentTile = (Globals.Factory.createTileServer(mGame));
+					TileServer pTile = Globals.Factory.createTileServer(mGame);
 					// The cast needs mGame to be a GameServer, so init must run first.
-					currentTile.init((GameServer)mGame, iLoopTile);
-					maTiles.Add(currentTile);
+					pTile.init((GameServer)mGame, iLoopTile);
+					maTiles.Add(pTile);
 				}
 				// New tiles are flagged dirty so they get refreshed.
 				makeDirtyTiles();
