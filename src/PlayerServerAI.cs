@@ -9,8 +9,6 @@ namespace Offworld.GameCore
     // Player AI for server private functions
     public partial class PlayerServer : PlayerClient
 	{
-        /////
-
         protected virtual void AI_doStockPlayers()
         {
             // Decides at most one stock, buyout or share purchase per call; every branch that acts
@@ -103,18 +101,18 @@ namespace Offworld.GameCore
                                 // getMajorityShares in this target. For example, majority 5 with 3
                                 // held by rivals needs 3 more. The target is considered only when
                                 // all of them are still available.
-                                int iSharesNeeded = gameServer().getMajorityShares() + 1 - playerServer.getSharesBoughtRivals();
-                                if (iSharesNeeded > 0)
+                                int iStockValueNeeded = gameServer().getMajorityShares() + 1 - playerServer.getSharesBoughtRivals();
+                                if (iStockValueNeeded > 0)
                                 {
-                                    if (iSharesNeeded <= playerServer.getSharesAvailable())
+                                    if (iStockValueNeeded <= playerServer.getSharesAvailable())
                                     {
-                                        int iAmount = getBuySharePrice(playerServer.getPlayer()) * iSharesNeeded;
+                                        int iAmount = getBuySharePrice(playerServer.getPlayer()) * iStockValueNeeded;
 
                                         // When more than one share is needed, the third argument
                                         // is true and the seventh false; for a single share it is
                                         // the reverse. The chosen flag is kept so that the
-                                        // committing call at 125 repeats it.
-                                        bool bMayBreak = (iSharesNeeded > 1);
+                                        // committing call repeats it.
+                                        bool bMayBreak = (iStockValueNeeded > 1);
 
                                         // Candidate loops call AI_fundResources with the fourth
                                         // argument true. The committing call after the loop
@@ -168,16 +166,16 @@ namespace Offworld.GameCore
                                 {
                                     if (AI_fundResources(getTotalBuyoutPrice(playerServer.getPlayer()), 1, false, true, null, null, true, playerServer.getPlayer()))
                                     {
-                                        int iShares = gameServer().playerServer(playerServer.getPlayer()).calculateTotalStockValue(0);
+                                        int iStockValue = playerServer.calculateTotalStockValue(0);
                                         // Scales the rival's stock value by a random 100% to 149%
                                         // before ranking. For example, 1000 becomes 1000 to 1490.
                                         // The highest wins.
-                                        iShares *= 100 + gameServer().random().Next(50);
-                                        iShares /= 100;
-                                        if (iShares > iBestBreak)
+                                        iStockValue *= 100 + gameServer().random().Next(50);
+                                        iStockValue /= 100;
+                                        if (iStockValue > iBestBreak)
                                         {
                                             eBestBreak = playerServer.getPlayer();
-                                            iBestBreak = iShares;
+                                            iBestBreak = iStockValue;
                                         }
                                     }
                                 }
@@ -206,17 +204,17 @@ namespace Offworld.GameCore
                                 if (!canOnlyBuyout(playerServer.getPlayer()))
                                 {
                                     // Ranks rivals on whether their whole buyout price could be
-                                    // funded, but the commit at 198 buys a single share of the
+                                    // funded, but the commit below buys a single share of the
                                     // winner rather than calling buyout.
                                     if (AI_fundResources(getTotalBuyoutPrice(playerServer.getPlayer()), 10, true, true, null, null, false))
                                     {
-                                        int iShares = gameServer().playerServer(playerServer.getPlayer()).calculateTotalStockValue(0);
-                                        iShares *= 100 + gameServer().random().Next(50);
-                                        iShares /= 100;
-                                        if (iShares > iBestBuyout)
+                                        int iStockValue = playerServer.calculateTotalStockValue(0);
+                                        iStockValue *= 100 + gameServer().random().Next(50);
+                                        iStockValue /= 100;
+                                        if (iStockValue > iBestBuyout)
                                         {
                                             eBestBuyout = playerServer.getPlayer();
-                                            iBestBuyout = iShares;
+                                            iBestBuyout = iStockValue;
                                         }
                                     }
                                 }
@@ -270,7 +268,7 @@ namespace Offworld.GameCore
                                     // debt, is the last BondType index. Unlike the loops above,
                                     // this one walks getPlayerServerAll and skips subsidiaries
                                     // instead of filtering by team.
-                                    if ((int)eBond == (int)infos().bondsNum() - 1)
+                                    if (eBond == infos().bondsNum() - 1)
                                     {
                                         // The flag passed to funding is true when the target
                                         // already holds a majority of its own stock.
@@ -332,17 +330,17 @@ namespace Offworld.GameCore
                         return;
                     }
 
-                    int stocksCount = 0;
+                    int iOtherSharesOwned = 0;
                     foreach (PlayerServer playerServer in gameServer().getPlayerServerAll())
                     {
                         if (playerServer != this)
                         {
                             // Total shares this player holds in other companies. Own stock is
                             // topped up while it does not exceed that total.
-                            stocksCount += getSharesOwned(playerServer.getPlayer());
+                            iOtherSharesOwned += getSharesOwned(playerServer.getPlayer());
                         }
                     }
-                    if (countOwnSharesOwned() <= stocksCount && AI_fundResources(getBuySharePrice(getPlayer()), 10, true, false, null, null, false))
+                    if (countOwnSharesOwned() <= iOtherSharesOwned && AI_fundResources(getBuySharePrice(getPlayer()), 10, true, false, null, null, false))
                     {
                         buyShares(getPlayer());
                         return;
@@ -449,7 +447,7 @@ namespace Offworld.GameCore
                             {
                                 PlayerType eBestSubsidiary = PlayerType.NONE;
                                 {
-                                    int iBestHeReward = 0;
+                                    int iBestReward = 0;
 
                                     foreach (PlayerServer playerServer in gameServer().getPlayerServerAll())
                                     {
@@ -470,15 +468,15 @@ namespace Offworld.GameCore
                                                     {
                                                         if (AI_fundResources(iSharePrice, 60, true, true, null, null, false))
                                                         {
-                                                            int iHeReward = iReward;
+                                                            int iRewardValue = iReward;
                                                             // Random 0 to 9 on top of the dividend. Here the
                                                             // highest value wins, unlike the share-price picks
                                                             // where the lowest wins.
-                                                            iHeReward += gameServer().random().Next(10);
-                                                            if (iHeReward > iBestHeReward)
+                                                            iRewardValue += gameServer().random().Next(10);
+                                                            if (iRewardValue > iBestReward)
                                                             {
                                                                 eBestSubsidiary = playerServer.getPlayer();
-                                                                iBestHeReward = iHeReward;
+                                                                iBestReward = iRewardValue;
                                                             }
                                                         }
                                                     }
@@ -849,9 +847,9 @@ namespace Offworld.GameCore
                     }
                 }
 
-                // Same budget formula as the colony modules: 70 minus 10 per HQ level, never below
+                // Same threshold formula as the colony modules: 70 minus 10 per HQ level, never below
                 // 1.
-                int iMoneyBudget = Math.Max(1, 70 - getHQLevelInt() * 10);
+                int iBuyWholesaleThreshold = Math.Max(1, 70 - getHQLevelInt() * 10);
                 int iWholesaleSlot = -1;
                 int iBest = 0;
                 for (int iWholesale = 0; iWholesale < infos().Globals.NUM_WHOLESALE_SLOTS; ++iWholesale)
@@ -861,7 +859,7 @@ namespace Offworld.GameCore
                         // Slots still on a delay are skipped even when they could be supplied.
                         if (gameServer().getWholesaleSlotDelay(iWholesale) == 0)
                         {
-                            if (AI_fundResources(getWholesaleMoneyCost(iWholesale), iMoneyBudget, true, true, gameServer().buildWholesaleSlotResourceCost(iWholesale), null, false))
+                            if (AI_fundResources(getWholesaleMoneyCost(iWholesale), iBuyWholesaleThreshold, true, true, gameServer().buildWholesaleSlotResourceCost(iWholesale), null, false))
                             {
                                 // Random 1 to 100 picks one slot among those affordable. Slot
                                 // contents do not affect the choice.
@@ -877,7 +875,7 @@ namespace Offworld.GameCore
                 }
                 if (iWholesaleSlot != -1)
                 {
-                    if (AI_fundResources(getWholesaleMoneyCost(iWholesaleSlot), iMoneyBudget, true, false, gameServer().buildWholesaleSlotResourceCost(iWholesaleSlot), null, false))
+                    if (AI_fundResources(getWholesaleMoneyCost(iWholesaleSlot), iBuyWholesaleThreshold, true, false, gameServer().buildWholesaleSlotResourceCost(iWholesaleSlot), null, false))
                     {
                         supplyWholesale(iWholesaleSlot);
                         return;
@@ -1069,7 +1067,7 @@ namespace Offworld.GameCore
                     // or 20.
                     if (iInterestRate >= (((int)infos().HQLevelsNum() - (int)getHQLevel() - 1) * 3 + 10))
                     {
-                        if (AI_fundResources(infos().Globals.DEBT_PAYMENT, (((int)getHQLevel() == (int)infos().HQLevelsNum() - 1) ? 200 : 400) / iInterestRate, true, false, null, null, false))
+                        if (AI_fundResources(infos().Globals.DEBT_PAYMENT, ((getHQLevel() == infos().HQLevelsNum() - 1) ? 200 : 400) / iInterestRate, true, false, null, null, false))
                         {
                             payDebt();
                         }
